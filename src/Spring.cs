@@ -1,0 +1,145 @@
+using System;
+using Microsoft.Xna.Framework;
+using Microsoft.Xna.Framework.Graphics;
+
+namespace RotorGame
+{
+    /// <summary>
+    /// Position-based spring: each Update moves the masses straight back to the rest length rather
+    /// than applying a force. Min, max and K are stored but not read here.
+    /// </summary>
+    public class Spring
+    {
+        private Mass m_StartNode;
+        private Mass m_EndNode;
+        private float m_RestLength;
+        private float m_MinLength;
+        private float m_MaxLength;
+        private float m_K;
+
+        public Mass StartNode
+        {
+            get
+            {
+                return m_StartNode;
+            }
+            set
+            {
+                m_StartNode = value;
+            }
+        }
+
+        public Mass EndNode
+        {
+            get
+            {
+                return m_EndNode;
+            }
+            set
+            {
+                m_EndNode = value;
+            }
+        }
+
+        public float RestLength
+        {
+            get
+            {
+                return m_RestLength;
+            }
+            set
+            {
+                m_RestLength = value;
+            }
+        }
+
+        public float MinLength
+        {
+            get
+            {
+                return m_MinLength;
+            }
+            set
+            {
+                m_MinLength = value;
+            }
+        }
+
+        public float MaxLength
+        {
+            get
+            {
+                return m_MaxLength;
+            }
+            set
+            {
+                m_MaxLength = value;
+            }
+        }
+
+        public float K
+        {
+            get
+            {
+                return m_K;
+            }
+            set
+            {
+                m_K = value;
+            }
+        }
+
+        private Vector2 normal = new Vector2();
+        private Vector2 F = new Vector2();
+
+        public Spring(float restLength, float minLength, float maxLength, float K)
+        {
+            m_RestLength    = restLength;
+            m_MinLength     = minLength;
+            m_MaxLength     = maxLength;
+            m_K             = K;
+        }
+
+        public void Update(GameTime gameTime)
+        {
+            // x is the stretch, positive when stretched. normal points from the end node to the
+            // start node.
+            float X = Vector2.Distance(m_StartNode.Position, m_EndNode.Position);
+            float x = 0;
+            x = X - RestLength;
+
+            normal = m_StartNode.Position - m_EndNode.Position;
+            // With the two nodes at the same spot, normal becomes NaN, and so do both positions.
+            normal.Normalize();
+
+            // Half the stretch goes to each end, so two free masses move x/2 each. Example: length
+            // 12, rest 10 gives 1 each.
+            F = normal * 0.5f * x;
+
+            // When one end is anchored, the other takes the full correction. An anchor is never
+            // moved.
+            if (m_StartNode.IsAnchor)
+            {
+                m_EndNode.Position += F * 2;
+            }
+            else if (m_EndNode.IsAnchor)
+            {
+                m_StartNode.Position += F * -2;
+            }
+            else
+            {
+                m_StartNode.Position += F * -1;
+                m_EndNode.Position += F;
+            }
+        }
+
+        public void Draw(SpriteBatch spriteBatch, PrimitiveLine line)
+        {
+            line.Colour = Color.Black;
+            line.ClearVectors();
+            line.AddVector(StartNode.Position);
+            line.AddVector(EndNode.Position);
+            line.Render(spriteBatch);
+        }
+    }
+}
