@@ -250,7 +250,14 @@ namespace RotorGame
         }
         public void Damage(float amount)
         {
+            // Destruct runs once, when health first reaches zero.
+            if (m_Health <= 0)
+                return;
 
+            m_Health -= amount;
+
+            if (m_Health <= 0)
+                Destruct();
         }
         /// <summary>
         /// The sprite is hidden and the collider disabled, so this fires only once through the

@@ -39,13 +39,6 @@ namespace RotorGame
         ClosingPanels,
         ClosingLocks
     }
-    public enum ScreenState
-    {
-        TransitionOn,
-        Active,
-        TransitionOff,
-        Hidden
-    }
     enum Alignment
     {
         TopLeft, TopCenter, TopRight,

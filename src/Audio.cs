@@ -128,6 +128,9 @@ namespace RotorGame
 			// Set volumes directly to reflect user options (may be mutable in game)
 			musicCategory.SetVolume(Globals.MUSIC_VOLUME);
 			soundCategory.SetVolume(Globals.SOUND_VOLUME);
+
+			// XACT needs one engine update a frame to apply cue variables and free finished cues.
+			audioEngine.Update();
 		}
 
 		#region Music State Management

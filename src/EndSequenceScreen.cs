@@ -143,7 +143,7 @@ namespace RotorGame
 
             // Picks bloom preset 6 every frame so the ending look holds whatever preset was set
             // before.
-            BloomComponent.Settings = BloomPostprocess.BloomSettings.PresetSettings[6];
+            RotorGame.BloomComponent.Settings = BloomPostprocess.BloomSettings.PresetSettings[6];
 
             ScreenManager.SceneManager.Update(gameTime, true);
             // Collider positions are refreshed before and after solving so that solving sees this
@@ -266,7 +266,7 @@ namespace RotorGame
             }
             base.Draw(spriteBatch, gameTime);
 
-            BloomComponent.BeginDraw();
+            RotorGame.BloomComponent.BeginDraw();
             // Draws the scene into the bloom target; the text and strips below are drawn inside
             // the same bloom pass.
             ScreenManager.SceneManager.Draw(spriteBatch, gameTime, true, ScreenState != ScreenState.Hidden, true, false);
@@ -310,12 +310,12 @@ namespace RotorGame
                 spriteBatch.End();
             }
 
-            BloomComponent.End();
+            RotorGame.BloomComponent.End();
 
             spriteBatch.Begin();
             // The bloom result comes first, then the white fade-in overlay, then black for screen
             // transitions.
-            spriteBatch.Draw(BloomComponent.finalTarget, Globals.SCREEN_RECT, Color.White);
+            spriteBatch.Draw(RotorGame.BloomComponent.finalTarget, Globals.SCREEN_RECT, Color.White);
             spriteBatch.Draw(ScreenManager.BlankTexture, Globals.SCREEN_RECT, Color.White * fade);
             spriteBatch.Draw(ScreenManager.BlankTexture, Globals.SCREEN_RECT, Color.Black * (1 - TransitionAlpha));
             spriteBatch.End();

@@ -42,7 +42,7 @@ namespace RotorGame
         public override void LoadContent()
         {
             base.LoadContent();
-            m_DebugMode = false;
+            m_DebugMode = Globals.DEBUG;
 
             this.ScreenManager.SceneManager = new SceneManager(this.ScreenManager.Game);
             this.ScreenManager.SceneManager.Init();
@@ -107,14 +107,14 @@ namespace RotorGame
             m_VoiceParent.Active = true;
 
             m_Voice1Sheet = new SpriteSheet("voice1_sheet", 564, 343, m_VoiceParent);
-            m_Voice1Sheet.AddAnimation("anim", new int[] { 0, 1, 2, 1, 2, 0, 1, 2, 0, 1 }, 24.0f, OnFinishAnimation.Loop, true);
+            m_Voice1Sheet.AddAnimation("anim", new int[] { 0, 1, 2, 1, 2, 0, 1, 2, 0, 1 }, 24, OnFinishAnimation.Loop, true);
             m_Voice1Sheet.PlayAnimation("anim", true);
             // Both voice panels start fully transparent and are faded in by Update.
             m_Voice1Sheet.m_Tint.A = 0;
             m_Voice1Sheet.m_Offset = new Vector2(0.0f, 100.0f);
 
             m_Voice2Sheet = new SpriteSheet("voice2_sheet", 564, 343, m_VoiceParent);
-            m_Voice2Sheet.AddAnimation("anim", new int[] { 0, 1, 2, 1, 2, 0, 1, 2, 0, 1 }, 24.0f, OnFinishAnimation.Loop, true);
+            m_Voice2Sheet.AddAnimation("anim", new int[] { 0, 1, 2, 1, 2, 0, 1, 2, 0, 1 }, 24, OnFinishAnimation.Loop, true);
             m_Voice2Sheet.PlayAnimation("anim", true);
             // The parent sits at (74, 74), so this offset puts the second panel's top-left at
             // screen (682, 232).
@@ -456,7 +456,7 @@ namespace RotorGame
                 // radius is 70 times the scale vector's length, so a scale of 2 gives about 70 *
                 // 2.83 = 198.
                 splode.m_Scale = new Vector2(1.0f + ((endGameTimer / 8.0f) * Globals.RandFloatRange(1.25f, 2.25f)));
-                splode.AddAnimation("explode", new int[]{0,1,2,3,4,5,6,7,8,9,10}, 24.0f, OnFinishAnimation.Stop, true);
+                splode.AddAnimation("explode", new int[]{0,1,2,3,4,5,6,7,8,9,10}, 24, OnFinishAnimation.Stop, true);
                 PointLight pointLight = new PointLight();
                 pointLight.Position = position;
                 pointLight.Radius = 70.0f * splode.m_Scale.Length();
@@ -473,7 +473,7 @@ namespace RotorGame
                 splode.m_Offset = new Vector2(0.0f);
                 splode.m_Angle = Globals.RandFloatRange(0.0f, 2.0f * (float)Math.PI);
                 splode.m_Scale = new Vector2(1.0f + ((endGameTimer / 8.0f) * Globals.RandFloatRange(1.25f, 2.25f)));
-                splode.AddAnimation("explode", new int[] { 0, 1, 2, 3, 4, 5, 6, 7, 8, 9, 10 }, 24.0f, OnFinishAnimation.Stop, true);
+                splode.AddAnimation("explode", new int[] { 0, 1, 2, 3, 4, 5, 6, 7, 8, 9, 10 }, 24, OnFinishAnimation.Stop, true);
                 pointLight = new PointLight();
                 pointLight.Position = position;
                 pointLight.Radius = 70.0f * splode.m_Scale.Length();
@@ -490,7 +490,7 @@ namespace RotorGame
                 splode.m_Offset = new Vector2(0.0f);
                 splode.m_Angle = Globals.RandFloatRange(0.0f, 2.0f * (float)Math.PI);
                 splode.m_Scale = new Vector2(1.0f + ((endGameTimer / 8.0f) * Globals.RandFloatRange(1.25f, 2.25f)));
-                splode.AddAnimation("explode", new int[] { 0, 1, 2, 3, 4, 5, 6, 7, 8, 9, 10 }, 24.0f, OnFinishAnimation.Stop, true);
+                splode.AddAnimation("explode", new int[] { 0, 1, 2, 3, 4, 5, 6, 7, 8, 9, 10 }, 24, OnFinishAnimation.Stop, true);
                 pointLight = new PointLight();
                 pointLight.Position = position;
                 pointLight.Radius = 70.0f * splode.m_Scale.Length();
@@ -507,7 +507,7 @@ namespace RotorGame
                 splode.m_Offset = new Vector2(0.0f);
                 splode.m_Angle = Globals.RandFloatRange(0.0f, 2.0f * (float)Math.PI);
                 splode.m_Scale = new Vector2(1.0f + ((endGameTimer / 8.0f) * Globals.RandFloatRange(1.25f, 2.25f)));
-                splode.AddAnimation("explode", new int[] { 0, 1, 2, 3, 4, 5, 6, 7, 8, 9, 10 }, 24.0f, OnFinishAnimation.Stop, true);
+                splode.AddAnimation("explode", new int[] { 0, 1, 2, 3, 4, 5, 6, 7, 8, 9, 10 }, 24, OnFinishAnimation.Stop, true);
                 pointLight = new PointLight();
                 pointLight.Position = position;
                 pointLight.Radius = 70.0f * splode.m_Scale.Length();

@@ -85,7 +85,7 @@ namespace RotorGame
             part.m_Angle = (float)Math.PI;
             part.m_LayerAdjust = 0.01f;
             part.m_Scale = new Vector2(1.2f);     
-            part.AddAnimation("fire", new int[] { 0, 0, 0, 1, 2, 3, 4 }, 15, OnFinishAnimation.Stop);
+            part.AddAnimation("fire", new int[] { 0, 0, 0, 1, 2, 3, 4 }, 15, OnFinishAnimation.Stop, true);
             part.m_DynamicAngle = true;
             part.PlayAnimation("fire", true);
             m_SpriteParts.Add(part);
@@ -95,7 +95,7 @@ namespace RotorGame
             part.m_Offset = new Vector2(0, -70);
             part.m_Angle = 0;
             part.m_LayerAdjust = 0.016f;
-            part.AddAnimation("fire", new int[] { 0, 1, 2, 3, 4, 5, 6, 7, 8 }, 24, OnFinishAnimation.Stop);
+            part.AddAnimation("fire", new int[] { 0, 1, 2, 3, 4, 5, 6, 7, 8 }, 24, OnFinishAnimation.Stop, true);
             part.m_DynamicAngle = false;
 
             m_SpriteParts.Add(part);
@@ -421,7 +421,7 @@ namespace RotorGame
                 {
                     explosionFrames.Insert(0, 0);
                 }
-                expl.AddAnimation("explode", explosionFrames.ToArray(), 24, OnFinishAnimation.Stop);
+                expl.AddAnimation("explode", explosionFrames.ToArray(), 24, OnFinishAnimation.Stop, true);
 
                 PointLight light = new PointLight();
                 light.Position = Position + gunOffset * -64;

@@ -113,7 +113,7 @@ namespace RotorGame
                 m_Effect.VertexColorEnabled = true;
                 m_Effect.World = Matrix.Identity;
                 m_Effect.View = Matrix.Identity;
-                m_Effect.Projection = Matrix.CreateOrthographicOffCenter(0, RotorGame.Globals.SCREEN_WIDTH, RotorGame.Globals.SCREEN_HEIGHT, 0, 0.0f, 1.0f);
+                m_Effect.Projection = Matrix.CreateOrthographicOffCenter(0, Globals.SCREEN_WIDTH, Globals.SCREEN_HEIGHT, 0, 0.0f, 1.0f);
             }
         }
 

@@ -8,8 +8,6 @@ using Microsoft.Xna.Framework.Content;
 using Microsoft.Xna.Framework.GamerServices;
 using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input;
-using Microsoft.Xna.Framework.Net;
-using Microsoft.Xna.Framework.Storage;
 #endregion
 
 
@@ -28,7 +26,7 @@ namespace RotorGame
         MenuEntry continueGameMenuEntry;
         MenuEntry unlockGameMenuEntry;
         
-        bool loadedGameData;
+        static bool loadedGameData;
 
         Vector2 m_NodePosition;
         Vector2 m_NodeTargetPosition;

@@ -22,6 +22,10 @@ namespace RotorGame
                     }
                 }
 
+                // The gamepad stand-in is added only when asked for; a real pad needs nothing.
+                if (System.Environment.GetEnvironmentVariable("ROTOR_VIRTUAL_PAD") == "1")
+                    game.Components.Add(new RotorStubs.VirtualGamePad(game));
+
                 game.Run();
             }
         }

@@ -201,10 +201,13 @@ namespace RotorGame
                         decalPool[decalIterator].m_ActiveDecal = true;
                         decalPool[decalIterator].m_Alpha = 1f;
                         decalPool[decalIterator].m_CountdownTimer = 5f;
-                        // A pooled decal joins the scene only the first time it is used; later
-                        // uses just reset it.
-                        if (decalPool[decalIterator].SceneManager == null)
+                        // A pooled decal joins each new scene the first time it is used there;
+                        // later uses just reset it.
+                        if (decalPool[decalIterator].SceneManager != this.m_SceneManager)
+                        {
+                            decalPool[decalIterator].Destroyed = false;
                             this.m_SceneManager.AddSceneObject(decalPool[decalIterator]);
+                        }
 
                         SpriteSheet sheetExp = new SpriteSheet("explosion", 128, 128, null);
                         sheetExp.m_Origin = new Vector2(64f);
@@ -253,8 +256,11 @@ namespace RotorGame
                         decalPool[decalIterator].m_ActiveDecal = true;
                         decalPool[decalIterator].m_Alpha = 0.8f;
                         decalPool[decalIterator].m_CountdownTimer = 5f;
-                        if (decalPool[decalIterator].SceneManager == null)
+                        if (decalPool[decalIterator].SceneManager != this.m_SceneManager)
+                        {
+                            decalPool[decalIterator].Destroyed = false;
                             this.m_SceneManager.AddSceneObject(decalPool[decalIterator]);
+                        }
 
                         SpriteSheet sheetExp = new SpriteSheet("explosion", 128, 128, null);
                         sheetExp.m_Origin = new Vector2(64f);

@@ -244,7 +244,7 @@ namespace RotorGame
             {
                 // With bloom on, the scene is drawn into the bloom component's target instead of
                 // the back buffer.
-                m_Game.GraphicsDevice.SetRenderTarget(BloomComponent.sceneRenderTarget);                
+                m_Game.GraphicsDevice.SetRenderTarget(RotorGame.BloomComponent.sceneRenderTarget);                
             }
 
 
@@ -334,7 +334,7 @@ namespace RotorGame
                 RenderShadowTargets(spriteBatch, !lights, !shadows);
 
             
-            m_Game.GraphicsDevice.SetRenderTarget(BloomComponent.sceneRenderTarget);
+            m_Game.GraphicsDevice.SetRenderTarget(RotorGame.BloomComponent.sceneRenderTarget);
             m_Game.GraphicsDevice.Clear(new Color (77, 167, 219));
 
             if (sceneObjects)

@@ -4,7 +4,6 @@ using Microsoft.Xna.Framework.GamerServices;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Content;
-using Microsoft.Xna.Framework.Storage;
 using Microsoft.Xna.Framework.Input;
 
 namespace RotorGame
@@ -57,7 +56,7 @@ namespace RotorGame
             clouds.SceneManager = ScreenManager.SceneManager;
             clouds.Position += new Vector2( 0, 256 );
 
-            BloomComponent.Settings = BloomPostprocess.BloomSettings.PresetSettings[6];
+            RotorGame.BloomComponent.Settings = BloomPostprocess.BloomSettings.PresetSettings[6];
         }
 
         public override void UnloadContent( )
@@ -88,14 +87,14 @@ namespace RotorGame
 
             // Set again on every update so preset 6 holds even if another screen changes the bloom
             // settings.
-            BloomComponent.Settings = BloomPostprocess.BloomSettings.PresetSettings[6];
+            RotorGame.BloomComponent.Settings = BloomPostprocess.BloomSettings.PresetSettings[6];
         }
 
         public override void Draw( SpriteBatch spriteBatch, GameTime gameTime )
         {
             // Everything up to BloomComponent.End goes through bloom. Its result is drawn below,
             // then the text is drawn on top without bloom.
-            BloomComponent.BeginDraw( );
+            RotorGame.BloomComponent.BeginDraw( );
 
             ScreenManager.SpriteBatch.Begin( SpriteSortMode.BackToFront, BlendState.AlphaBlend,
                                      SamplerState.PointWrap, DepthStencilState.Default,
@@ -130,12 +129,12 @@ namespace RotorGame
 
             ScreenManager.SpriteBatch.End( );
 
-            BloomComponent.End( );
+            RotorGame.BloomComponent.End( );
             
 
             this.ScreenManager.SpriteBatch.Begin( );
 
-            ScreenManager.SpriteBatch.Draw( BloomComponent.finalTarget, new Rectangle( 0, 0, 1280, 720 ), Color.White );
+            ScreenManager.SpriteBatch.Draw( RotorGame.BloomComponent.finalTarget, new Rectangle( 0, 0, 1280, 720 ), Color.White );
 
             ScreenManager.SpriteBatch.Draw( sellText, new Vector2( 145, 200 ), null, Color.White, 0.0f, new Vector2( 0 ), 1.0f, SpriteEffects.None, 0.0f );
 

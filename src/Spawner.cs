@@ -277,7 +277,7 @@ namespace RotorGame
 
                     // The state waits on the top shadow only; both sheets use the same frame count
                     // and rate, so they finish together.
-                    if ((m_SpriteParts[0] as SpriteSheet).CurrentState == SpriteSheet.AnimationState.Static)
+                    if ((m_SpriteParts[0] as SpriteSheet).CurrentState == AnimationState.Stopped)
                     {
                         m_DesiredState = SpawnerState.PanelOpening;
                     }
@@ -342,7 +342,7 @@ namespace RotorGame
                             m_ShipOutFactor = m_Timer / m_ShipOutTime;
                         }
 
-                        playerShip.Tint = new Color(255, 255, 255, (byte)(255 * m_ShipOutFactor));
+                        playerShip.Tint = new Color(255, 255, 255, (int)(255 * m_ShipOutFactor));
                         playerShip.Scale = new Vector2(0.5f + (0.5f * m_ShipOutFactor));
 
                         // Control is handed over once half of m_ShipOutTime has passed.
@@ -419,7 +419,7 @@ namespace RotorGame
 
                 case SpawnerState.ShadowFadeOut:
                 {
-                    if ((m_SpriteParts[0] as SpriteSheet).CurrentState == SpriteSheet.AnimationState.Static)
+                    if ((m_SpriteParts[0] as SpriteSheet).CurrentState == AnimationState.Stopped)
                     {
                         m_DesiredState = SpawnerState.Closed;
                     }

@@ -40,8 +40,8 @@ namespace RotorGame
       m_ScreenManagerSet = false;
       logoTimer = logoTime;
 
-      BloomComponent.Settings = BloomPostprocess.BloomSettings.PresetSettings[6];
-      clouds = new RotorGame.Clouds();
+      RotorGame.BloomComponent.Settings = BloomPostprocess.BloomSettings.PresetSettings[6];
+      clouds = new Clouds();
       clouds.Init();
       clouds.SceneManager = new SceneManager(null);
     }
@@ -247,7 +247,7 @@ namespace RotorGame
 
       // Everything up to BloomComponent.End is drawn into the bloom target and gets the glow. The
       // prompt, logo and video are drawn afterwards, so they are not bloomed.
-      BloomComponent.BeginDraw();
+      RotorGame.BloomComponent.BeginDraw();
       spriteBatch.Begin();
       spriteBatch.Draw(ScreenManager.BlankTexture, new Rectangle(0, 0, 1280, 720), new Color(54, 138, 187));
       // Draw order sets the depth: sky colour, clouds, back, mid, front, then the vignette on top.
@@ -272,11 +272,11 @@ namespace RotorGame
       spriteBatch.Draw(vig, new Rectangle(0, 0, 1280, 720), new Color(255, 255, 255, 128));
 
       spriteBatch.End();
-      BloomComponent.End();
+      RotorGame.BloomComponent.End();
 
       spriteBatch.Begin();
       // This copies the bloomed scene to the screen before the text and logo are drawn over it.
-      spriteBatch.Draw(BloomComponent.finalTarget, new Rectangle(0, 0, 1280, 720), Color.White);
+      spriteBatch.Draw(RotorGame.BloomComponent.finalTarget, new Rectangle(0, 0, 1280, 720), Color.White);
       if (videoPlayer.State == MediaState.Stopped)
       {
         float amp = 4;

@@ -1,4 +1,5 @@
 using System;
+using System.IO;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 
@@ -12,6 +13,16 @@ class Utils
 
     public static void TakeScreenCap(GraphicsDevice device)
     {
+        int width = device.PresentationParameters.BackBufferWidth;
+        int height = device.PresentationParameters.BackBufferHeight;
+        pixels = new Color[width * height];
+        device.GetBackBufferData(pixels);
+        using (Texture2D shot = new Texture2D(device, width, height))
+        using (FileStream file = File.Create("screenshot_" + DateTime.Now.ToString("yyyyMMdd_HHmmss_fff") + ".png"))
+        {
+            shot.SetData(pixels);
+            shot.SaveAsPng(file, width, height);
+        }
     }
 
     /// <summary>

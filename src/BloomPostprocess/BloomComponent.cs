@@ -281,6 +281,8 @@ namespace BloomPostprocess
             // The combine shader reads the blurred bloom from slot 0 (drawn by SpriteBatch) and
             // the unblurred scene from this slot.
             GraphicsDevice.Textures[1] = sceneRenderTarget;
+            // Applying the pass resets each declared sampler, so the effect is handed it too.
+            parameters["BaseSampler"].SetValue(sceneRenderTarget);
 
             Viewport viewport = GraphicsDevice.Viewport;
 
