@@ -1,6 +1,5 @@
 #region Using Statements
 using System;
-using System.Threading;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 #endregion
@@ -29,15 +28,11 @@ namespace RotorGame
         bool otherScreensAreGone;
 
         /// <summary>
-        /// Static so the static DrawLoadingAnim can reach them from its thread. Each Load call
-        /// replaces them.
+        /// Static so the static DrawLoadingAnim can reach them. Each Load call replaces them.
         /// </summary>
         static Texture2D tex;
         static Texture2D gear;
         GameScreen[] screensToLoad;
-
-        static bool m_Loading;
-        static Thread LoadAnimThread;
 
         static ScreenManager m_ScreenManager;
         #endregion
@@ -94,12 +89,9 @@ namespace RotorGame
                 // Remove the loading screen
                 ScreenManager.RemoveScreen( this );
 
-                // Start drawing the loading icon on another thread
-                m_Loading = true;
-                // Started before the AddScreen calls. Their LoadContent runs on the main thread
-                // and stalls normal drawing, while this thread keeps the gear turning.
-                LoadAnimThread = new Thread( DrawLoadingAnim );
-                LoadAnimThread.Start( );
+                // The loading frame is drawn here, on the main thread that owns the graphics
+                // device, before the AddScreen calls stall normal drawing with their LoadContent.
+                DrawLoadingAnim( );
 
                 // Add all the new screens we need
                 foreach( GameScreen screen in screensToLoad )
@@ -111,13 +103,6 @@ namespace RotorGame
 
                 // Reset the elapsed time
                 ScreenManager.Game.ResetElapsedTime( );
-
-                // The animation loop stops at its next check, so Join blocks for about one
-                // iteration at most (a draw plus 32 ms).
-                m_Loading = false;
-
-                // Wait for the drawing of the load screen to finish
-                LoadAnimThread.Join( );
             }
         }
         #endregion
@@ -147,27 +132,17 @@ namespace RotorGame
         /// </summary>
         public static void DrawLoadingAnim( )
         {
-            float A = 0;
+            Globals.GraphicsDevice.Clear( Color.Black );
 
-            while( m_Loading )
-            {
-                Globals.GraphicsDevice.Clear( Color.Black );
+            m_ScreenManager.SpriteBatch.Begin( );
 
-                m_ScreenManager.SpriteBatch.Begin( );
+            m_ScreenManager.SpriteBatch.Draw( gear, new Vector2( 808, 377 ), null, Color.White, 0.0f, new Vector2( 79.5f ), 1.0f, SpriteEffects.None, 0.0f );
+            // Origin (280, 95) puts that texture point at the screen centre (640, 360).
+            m_ScreenManager.SpriteBatch.Draw( tex, new Vector2( 640, 360 ), null, Color.White, 0.0f, new Vector2( 280, 95 ), 1.0f, SpriteEffects.None, 0.0f );
 
-                m_ScreenManager.SpriteBatch.Draw( gear, new Vector2( 808, 377 ), null, Color.White, A, new Vector2( 79.5f ), 1.0f, SpriteEffects.None, 0.0f );
-                // Origin (280, 95) puts that texture point at the screen centre (640, 360).
-                m_ScreenManager.SpriteBatch.Draw( tex, new Vector2( 640, 360 ), null, Color.White, 0.0f, new Vector2( 280, 95 ), 1.0f, SpriteEffects.None, 0.0f );
+            m_ScreenManager.SpriteBatch.End( );
 
-                m_ScreenManager.SpriteBatch.End( );
-
-                Globals.GraphicsDevice.Present( );
-
-                // At 0.15 rad per pass with a 32 ms sleep, the gear turns at most about 4.7 rad/s,
-                // roughly 0.75 turns a second.
-                A += 0.15f;
-                Thread.Sleep( 32 );
-            }
+            Globals.GraphicsDevice.Present( );
         }
         #endregion
     }

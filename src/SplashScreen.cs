@@ -326,13 +326,14 @@ namespace RotorGame
         // call must show A or Start up.
         state = GamePad.GetState((PlayerIndex)playerIndex);
         // check start once pressed
-        if ((state.IsButtonDown(Buttons.A) && (prev[playerIndex].IsButtonUp(Buttons.A))) || (state.IsButtonDown(Buttons.Start) && (prev[playerIndex].IsButtonUp(Buttons.Start))))
+        bool pressed = (state.IsButtonDown(Buttons.A) && (prev[playerIndex].IsButtonUp(Buttons.A))) || (state.IsButtonDown(Buttons.Start) && (prev[playerIndex].IsButtonUp(Buttons.Start)));
+        prev[playerIndex] = state;
+        if (pressed)
         {
           // The first pad in index order with a fresh press wins, so pads with higher indices are
           // not checked on that frame.
           return playerIndex;
         }
-        prev[playerIndex] = GamePad.GetState((PlayerIndex)playerIndex);
       }
       return -1;
     }
