@@ -29,6 +29,11 @@ namespace RotorStubs
         internal Vector2 LeftStick { get; set; }
         internal Vector2 RightStick { get; set; }
 
+        /// <summary>
+        /// Called at the start of each Update, so a test can drive the pad frame by frame.
+        /// </summary>
+        internal static Action<VirtualGamePad> Stepped;
+
         static VirtualGamePad()
         {
             // The calls below go to the very library MonoGame loaded (its internal Sdl class).
@@ -75,6 +80,8 @@ namespace RotorStubs
 
         public override void Update(GameTime gameTime)
         {
+            if (Stepped != null)
+                Stepped(this);
             KeyboardState keys = Keyboard.GetState();
             Buttons held = HeldButtons;
             for (int i = 0; i < s_Keys.Length; i++)

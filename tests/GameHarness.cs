@@ -1,0 +1,127 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using Microsoft.Xna.Framework;
+using Microsoft.Xna.Framework.GamerServices;
+using Microsoft.Xna.Framework.Input;
+using RotorStubs;
+using Xunit;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+namespace RotorGame.Tests
+{
+    /// <summary>
+    /// Starts the real game through Program.Main with the gamepad stand-in, and runs a test's
+    /// script inside the game loop: each yield waits one frame.
+    /// </summary>
+    static class GameHarness
+    {
+        public static VirtualGamePad Pad;
+        public static ScreenManager Screens;
+        public static readonly string SaveDir = Path.Combine(Path.GetTempPath(), "rotor-tests-" + Environment.ProcessId);
+
+        public static void Run(IEnumerable<object> script, params string[] args)
+        {
+            Reset();
+            Exception failure = null;
+            IEnumerator<object> steps = null;
+            int frames = 0;
+            VirtualGamePad.Stepped = pad =>
+            {
+                Pad = pad;
+                Screens = pad.Game.Components.OfType<ScreenManager>().FirstOrDefault();
+                try
+                {
+                    steps = steps ?? script.GetEnumerator();
+                    if (++frames > 20000)
+                        throw new TimeoutException("script still running after 20000 frames");
+                    if (!steps.MoveNext())
+                        pad.Game.Exit();
+                }
+                catch (Exception e)
+                {
+                    failure = failure ?? e;
+                    pad.Game.Exit();
+                }
+            };
+            typeof(RotorGame).Assembly.GetType("RotorGame.Program")
+                .GetMethod("Main", BindingFlags.NonPublic | BindingFlags.Static).Invoke(null, new object[] { args });
+            VirtualGamePad.Stepped = null;
+            if (failure != null)
+                throw new Xunit.Sdk.XunitException("In the game: " + failure);
+        }
+
+        /// <summary>
+        /// Puts back the static state a game run leaves behind, as a new process would have it.
+        /// </summary>
+        static void Reset()
+        {
+            Environment.SetEnvironmentVariable("ROTOR_VIRTUAL_PAD", "1");
+            Environment.SetEnvironmentVariable("ROTOR_SAVE_DIR", SaveDir);
+            Globals.DEBUG = Globals.TRIAL = Globals.BIG_BUTTON_HIT = Globals.SaveDeviceInitialized = false;
+            Globals.SaveGamesEnabled = Globals.RUMBLE_ACTIVE = true;
+            Globals.MUSIC_VOLUME = 0.3f;
+            Globals.SOUND_VOLUME = 0.5f;
+            Globals.saveDevice = null;
+            Globals.CurrentSave = null;
+            Guide.Purchased = false;
+            Gamer.SignedInGamers.Clear();
+            Projectile.emitterPool = null;
+            Projectile.decalPool = null;
+            typeof(MainMenuScreen).GetField("loadedGameData", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, false);
+        }
+
+        public static T Screen<T>() where T : GameScreen
+        {
+            return Screens == null ? null : Screens.GetScreens().OfType<T>().LastOrDefault();
+        }
+
+        /// <summary>
+        /// Waits until the condition holds, failing after the given number of frames.
+        /// </summary>
+        public static IEnumerable<object> Until(Func<bool> condition, int frames = 1200, string what = "condition")
+        {
+            for (int i = 0; !condition(); i++)
+            {
+                if (i > frames)
+                    throw new TimeoutException("waited " + frames + " frames for " + what);
+                yield return null;
+            }
+        }
+
+        public static IEnumerable<object> Wait(int frames)
+        {
+            for (int i = 0; i < frames; i++)
+                yield return null;
+        }
+
+        /// <summary>
+        /// Holds the buttons until the game has seen them for two frames, then lets go the same way
+        /// (SDL hands the pad's state on once a loop, which may run several updates).
+        /// </summary>
+        public static IEnumerable<object> Press(Buttons buttons)
+        {
+            Pad.HeldButtons = buttons;
+            foreach (object o in Until(() => GamePad.GetState(PlayerIndex.One).IsButtonDown(buttons), 60, "press")) yield return o;
+            foreach (object o in Wait(2)) yield return o;
+            Pad.HeldButtons = 0;
+            foreach (object o in Until(() => GamePad.GetState(PlayerIndex.One).IsButtonUp(buttons), 60, "release")) yield return o;
+            foreach (object o in Wait(2)) yield return o;
+        }
+
+        /// <summary>
+        /// From start: once the intro has stopped, Start signs in and the next Start reaches the menu.
+        /// </summary>
+        public static IEnumerable<object> ToMainMenu()
+        {
+            while (Gamer.SignedInGamers.Count == 0)
+                foreach (object o in Press(Buttons.Start)) yield return o;
+            foreach (object o in Press(Buttons.Start)) yield return o;
+            foreach (object o in Until(() => Screen<MainMenuScreen>() != null && Screen<LoadingScreen>() == null, 600, "main menu")) yield return o;
+            foreach (object o in Wait(30)) yield return o;
+        }
+    }
+}
