@@ -70,6 +70,12 @@ namespace RotorGame.Tests
             Guide.Purchased = false;
             Gamer.SignedInGamers.Clear();
             Projectile.emitterPool = null;
+            // MonoGame leaves its sound system marked as set up and the last game's GL context queued
+            // for deletion after its SDL window is gone; the lights keep effects of the old device.
+            typeof(Microsoft.Xna.Framework.Audio.SoundEffect).GetField("_systemState", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, 0);
+            ((List<IntPtr>)typeof(Microsoft.Xna.Framework.Graphics.GraphicsDevice).GetField("_disposeContexts", BindingFlags.Static | BindingFlags.NonPublic).GetValue(null)).Clear();
+            foreach (Type t in new[] { typeof(Light), typeof(ShadowCaster) })
+                t.GetField("m_Effect", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, null);
             Projectile.decalPool = null;
             typeof(MainMenuScreen).GetField("loadedGameData", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, false);
         }
