@@ -49,6 +49,8 @@ namespace RotorStubs
         static extern int SDL_JoystickSetVirtualAxis(IntPtr joystick, int axis, short value);
         [DllImport("SDL2")]
         static extern int SDL_JoystickSetVirtualButton(IntPtr joystick, int button, byte value);
+        [DllImport("SDL2")]
+        static extern void SDL_JoystickUpdate();
 
         /// <summary>
         /// Attaches the pad at once, so MonoGame sees it arrive in its first event loop. Type 1 is a
@@ -91,6 +93,9 @@ namespace RotorStubs
                 SDL_JoystickSetVirtualButton(m_Joystick, i, (byte)((held & s_Buttons[i]) != 0 ? 1 : 0));
             SetStick(0, LeftStick + KeyStick(keys, Keys.Left, Keys.Right, Keys.Up, Keys.Down));
             SetStick(2, RightStick + KeyStick(keys, Keys.J, Keys.L, Keys.I, Keys.K));
+            // The new state shows at once, in the same frame as the keys it follows, so a key and
+            // its button make one press.
+            SDL_JoystickUpdate();
         }
     }
 }

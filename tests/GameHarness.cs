@@ -70,14 +70,16 @@ namespace RotorGame.Tests
             Guide.Purchased = false;
             Gamer.SignedInGamers.Clear();
             Projectile.emitterPool = null;
-            // MonoGame leaves its sound system marked as set up and the last game's GL context queued
-            // for deletion after its SDL window is gone; the lights keep effects of the old device.
-            typeof(Microsoft.Xna.Framework.Audio.SoundEffect).GetField("_systemState", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, 0);
-            ((List<IntPtr>)typeof(Microsoft.Xna.Framework.Graphics.GraphicsDevice).GetField("_disposeContexts", BindingFlags.Static | BindingFlags.NonPublic).GetValue(null)).Clear();
-            foreach (Type t in new[] { typeof(Light), typeof(ShadowCaster) })
-                t.GetField("m_Effect", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, null);
             Projectile.decalPool = null;
             typeof(MainMenuScreen).GetField("loadedGameData", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, false);
+            // Objects tied to the ended game's graphics device, cached in statics, are made anew.
+            foreach (Type t in new[] { typeof(Light), typeof(ShadowCaster), typeof(PointLight) })
+                t.GetField(t == typeof(PointLight) ? "m_Icon" : "m_Effect", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, null);
+            // MonoGame keeps two things past a game's end: OpenAL's "initialized" flag (the next game
+            // would load sounds with no audio context) and the ended game's GL context, queued for a
+            // deletion the next game's loop would do after SDL has already dropped it (a crash).
+            typeof(Microsoft.Xna.Framework.Audio.SoundEffect).GetField("_systemState", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, 0);
+            ((List<IntPtr>)typeof(Microsoft.Xna.Framework.Graphics.GraphicsDevice).GetField("_disposeContexts", BindingFlags.Static | BindingFlags.NonPublic).GetValue(null)).Clear();
         }
 
         public static T Screen<T>() where T : GameScreen
