@@ -27,8 +27,6 @@ namespace RotorGame.Tests
             yield return null;
         }
 
-        static void Xdo(string args) => Process.Start("xdotool", args).WaitForExit();
-
         [Fact]
         public void InputNewPressesPlayerFilterSelectCancelAndWheel()
         {
@@ -167,7 +165,6 @@ namespace RotorGame.Tests
             IEnumerable<object> Script()
             {
                 foreach (object o in NoScreens()) yield return o;
-                Audio.MenuMusic = Audio.LevelMusic = Audio.TechCue = Audio.ColdCue = null; // left by earlier runs
                 Audio.SetState(MusicState.MenuMusic);
                 foreach (object o in Wait(90)) yield return o;
                 Cue menu = Audio.MenuMusic;

@@ -1,9 +1,12 @@
 using System;
 using System.Collections.Generic;
+using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Reflection;
+using System.Runtime.InteropServices;
 using Microsoft.Xna.Framework;
+using Microsoft.Xna.Framework.Audio;
 using Microsoft.Xna.Framework.GamerServices;
 using Microsoft.Xna.Framework.Input;
 using RotorStubs;
@@ -35,7 +38,7 @@ namespace RotorGame.Tests
                 Screens = pad.Game.Components.OfType<ScreenManager>().FirstOrDefault();
                 try
                 {
-                    steps = steps ?? script.GetEnumerator();
+                    steps = steps ?? Flat(script).GetEnumerator();
                     if (++frames > 20000)
                         throw new TimeoutException("script still running after 20000 frames");
                     if (!steps.MoveNext())
@@ -78,9 +81,52 @@ namespace RotorGame.Tests
             // MonoGame keeps two things past a game's end: OpenAL's "initialized" flag (the next game
             // would load sounds with no audio context) and the ended game's GL context, queued for a
             // deletion the next game's loop would do after SDL has already dropped it (a crash).
-            typeof(Microsoft.Xna.Framework.Audio.SoundEffect).GetField("_systemState", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, 0);
+            typeof(SoundEffect).GetField("_systemState", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, 0);
             ((List<IntPtr>)typeof(Microsoft.Xna.Framework.Graphics.GraphicsDevice).GetField("_disposeContexts", BindingFlags.Static | BindingFlags.NonPublic).GetValue(null)).Clear();
+            // Its pooled sound instances, and the game's music and ambient cues, still hold the
+            // ended game's OpenAL sources.
+            Audio.MenuMusic = Audio.LevelMusic = Audio.MountainCue = Audio.UndergroundCue = null;
+            Audio.ColdCue = Audio.ForestCue = Audio.TechCue = null;
+            Type pool = typeof(SoundEffect).Assembly.GetType("Microsoft.Xna.Framework.Audio.SoundEffectInstancePool");
+            foreach (string list in new[] { "_playingInstances", "_pooledInstances" })
+                ((System.Collections.IList)pool.GetField(list, BindingFlags.Static | BindingFlags.NonPublic).GetValue(null)).Clear();
         }
+
+        /// <summary>
+        /// A script may also yield whole steps (Press, Until, ...): they run in its place.
+        /// </summary>
+        static IEnumerable<object> Flat(IEnumerable<object> script)
+        {
+            foreach (object o in script)
+                if (o is IEnumerable<object> steps) foreach (object p in Flat(steps)) yield return p;
+                else yield return o;
+        }
+
+        delegate int PushEvent(byte[] sdlEvent);
+
+        /// <summary>
+        /// Presses a key (its SDL key code) through MonoGame's own event loop until the game has
+        /// seen it, then lets go the same way; a loop hands events on once for all its updates.
+        /// </summary>
+        public static IEnumerable<object> Key(Keys key, int sdlKey)
+        {
+            IntPtr sdl = (IntPtr)typeof(Game).Assembly.GetType("Sdl").GetField("NativeLibrary").GetValue(null);
+            PushEvent push = Marshal.GetDelegateForFunctionPointer<PushEvent>(NativeLibrary.GetExport(sdl, "SDL_PushEvent"));
+            foreach (int type in new[] { 0x300, 0x301 })
+            {
+                byte[] e = new byte[56];
+                BitConverter.GetBytes(type).CopyTo(e, 0);
+                BitConverter.GetBytes(sdlKey).CopyTo(e, 20);
+                push(e);
+                yield return Until(() => Keyboard.GetState().IsKeyDown(key) == (type == 0x300), 60, key.ToString());
+                yield return null;
+            }
+        }
+
+        /// <summary>
+        /// Real keyboard and mouse input, through the X server xvfb-run started.
+        /// </summary>
+        public static void Xdo(string args) => Process.Start("xdotool", args).WaitForExit();
 
         public static T Screen<T>() where T : GameScreen
         {

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Reflection;
-using System.Runtime.InteropServices;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input;
@@ -50,29 +49,6 @@ namespace RotorGame.Tests
         }
 
         static bool Alive(object enemy) => (bool)F(enemy, "m_Alive");
-
-        delegate int PushEvent(byte[] sdlEvent);
-
-        /// <summary>Queues an SDL event (key down 0x300 / up 0x301 with its key code, wheel 0x403
-        /// with its notches) for MonoGame's event loop, as a real keyboard or mouse would.</summary>
-        static void Sdl(int type, int value)
-        {
-            byte[] e = new byte[56];
-            BitConverter.GetBytes(type).CopyTo(e, 0);
-            BitConverter.GetBytes(value).CopyTo(e, 20);
-            IntPtr lib = (IntPtr)typeof(Game).Assembly.GetType("Sdl").GetField("NativeLibrary").GetValue(null);
-            Marshal.GetDelegateForFunctionPointer<PushEvent>(NativeLibrary.GetExport(lib, "SDL_PushEvent"))(e);
-        }
-
-        /// <summary>Presses a key until the game has seen it, then lets go the same way.</summary>
-        static IEnumerable<object> Key(Keys key, int sdlKey)
-        {
-            Sdl(0x300, sdlKey);
-            foreach (object o in Until(() => Keyboard.GetState().IsKeyDown(key), 60, "key down")) yield return o;
-            yield return null;
-            Sdl(0x301, sdlKey);
-            foreach (object o in Until(() => Keyboard.GetState().IsKeyUp(key), 60, "key up")) yield return o;
-        }
 
         [Fact]
         public void LevelLoadsShipLaunchesAndTutorialPromptsFollow()
@@ -149,7 +125,7 @@ namespace RotorGame.Tests
                 Assert.Equal(0, white[1]);
                 // The wheel zooms the camera by 0.12 a notch.
                 float zoom = Screens.SceneManager.Camera.Zoom;
-                Sdl(0x403, 1);
+                Xdo("click 4");
                 foreach (object o in Until(() => Screens.SceneManager.Camera.Zoom != zoom, 60, "zoom")) yield return o;
                 Assert.Equal(zoom + 0.12f, Screens.SceneManager.Camera.Zoom, 3);
             }
@@ -290,7 +266,7 @@ namespace RotorGame.Tests
                 // zoom out by 0.36 more (and shorten the wait).
                 foreach (object o in Until(() => Screens.SceneManager.Camera.Zoom < 0.95f, 900, "zoom-out")) yield return o;
                 float zoom = Screens.SceneManager.Camera.Zoom;
-                Sdl(0x403, -3);
+                Xdo("click --repeat 3 5");
                 foreach (object o in Until(() => Screens.SceneManager.Camera.Zoom < zoom - 0.3f, 60, "zoom")) yield return o;
                 foreach (object o in Until(() => Screen<MainMenuScreen>() != null && Screen<LoadingScreen>() == null, 1800, "menu")) yield return o;
                 Assert.Null(Screen<EndSequenceScreen>());

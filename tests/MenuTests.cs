@@ -19,14 +19,7 @@ namespace RotorGame.Tests
         internal static void Play(IEnumerable<object> script, params string[] args)
         {
             if (Directory.Exists(SaveDir)) Directory.Delete(SaveDir, true);
-            Run(Flat(script), args);
-        }
-
-        internal static IEnumerable<object> Flat(IEnumerable<object> script)
-        {
-            foreach (object o in script)
-                if (o is IEnumerable<object> steps) foreach (object p in Flat(steps)) yield return p;
-                else yield return o;
+            Run(script, args);
         }
 
         static T Field<T>(object o, string name) =>
@@ -38,16 +31,6 @@ namespace RotorGame.Tests
         internal static IEnumerable<object> Loaded<T>() where T : GameScreen =>
             Until(() => Screen<T>() != null && Screen<LoadingScreen>() == null, 1200, typeof(T).Name);
         internal static IEnumerable<object> Exited() => Until(() => false, 300, "the game to exit");
-
-        /// <summary>Holds a key on MonoGame's keyboard state for a few frames (the pad stand-in has no keys).</summary>
-        static IEnumerable<object> Key(Keys key)
-        {
-            var keys = (List<Keys>)typeof(Keyboard).GetField("_keys", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
-            keys.Add(key);
-            yield return Wait(4);
-            keys.Remove(key);
-            yield return Wait(4);
-        }
 
         [Fact]
         public void TrialNoSaveDebugAndFullscreenOptionsTakeEffect()
@@ -62,7 +45,7 @@ namespace RotorGame.Tests
                 yield return Press(Buttons.A);
                 yield return Loaded<GameplayScreen>();
                 Assert.True(Field<bool>(Screen<GameplayScreen>(), "m_DebugMode"));
-                yield return Key(Keys.F1);
+                yield return Key(Keys.F1, 0x4000003A);
                 Assert.False(Field<bool>(Screen<GameplayScreen>(), "m_DebugMode"));
             }
         }
@@ -135,7 +118,7 @@ namespace RotorGame.Tests
                 yield return Until(() => RumbleManager.QueryRumbleEvent("MenuRumble") != pulse, 60, "pulse end");
                 Assert.True(Globals.RUMBLE_ACTIVE);
                 Assert.False(File.Exists(SaveFile));
-                yield return Key(Keys.Escape);
+                yield return Key(Keys.Escape, 27);
                 yield return Until(() => Screen<OptionsMenuScreen>() == null);
                 SaveGameData saved;
                 using (FileStream f = File.OpenRead(SaveFile))
@@ -181,7 +164,7 @@ namespace RotorGame.Tests
                     t => Assert.False(Field<bool>(t, "m_Alive")));
                 yield return Until(() => ship.UnderPlayerControl && Vector2.Distance(ship.Position, ship.LastCheckpoint) < 64);
                 yield return Until(() => { ship.Position = new Vector2(6400, -200); return Globals.CurrentSave.checkpoint == 4; });
-                yield return Key(Keys.Escape);
+                yield return Key(Keys.Escape, 27);
                 Assert.IsType<PauseMenuScreen>(Top());
                 yield return Press(Buttons.DPadDown);
                 yield return Press(Buttons.DPadDown);

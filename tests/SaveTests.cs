@@ -14,7 +14,7 @@ namespace RotorGame.Tests
         public void SettingsAndCheckpointSurviveARestartAndNoSaveTrialAndMissingFileBranchesHold()
         {
             Play(FirstRun());
-            Run(Flat(SecondRun()));
+            Run(SecondRun());
             IEnumerable<object> FirstRun()
             {
                 yield return Wait(2);
