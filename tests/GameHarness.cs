@@ -128,6 +128,12 @@ namespace RotorGame.Tests
         /// </summary>
         public static void Xdo(string args) => Process.Start("xdotool", args).WaitForExit();
 
+        /// <summary>
+        /// Reads a field the game keeps to itself.
+        /// </summary>
+        public static T Field<T>(object o, string name) =>
+            (T)o.GetType().GetField(name, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public).GetValue(o);
+
         public static T Screen<T>() where T : GameScreen
         {
             return Screens == null ? null : Screens.GetScreens().OfType<T>().LastOrDefault();

@@ -14,11 +14,9 @@ namespace RotorGame.Tests
     public class GameplayTests
     {
         static GameplayScreen Play => Screen<GameplayScreen>();
-        static PlayerShip Ship => (PlayerShip)F(Play, "playerShip");
+        static PlayerShip Ship => (PlayerShip)Field<object>(Play, "playerShip");
         static List<SceneObject> Objects => Screens.SceneManager.SceneObjects;
         static T One<T>() => Objects.OfType<T>().First();
-        static object F(object o, string field) =>
-            o.GetType().GetField(field, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public).GetValue(o);
 
         /// <summary>From a clean save to the level, through the main menu's New Game.</summary>
         static IEnumerable<object> NewGame()
@@ -35,7 +33,7 @@ namespace RotorGame.Tests
         {
             foreach (string voice in new[] { "m_Voice1Sheet", "m_Voice2Sheet" })
             {
-                foreach (object o in Until(() => ((SpriteSheet)F(Play, voice)).m_Tint.A == 255, 900, voice)) yield return o;
+                foreach (object o in Until(() => ((SpriteSheet)Field<object>(Play, voice)).m_Tint.A == 255, 900, voice)) yield return o;
                 foreach (object o in Press(Buttons.A)) yield return o;
             }
             foreach (object o in Until(() => Ship.UnderPlayerControl, 60, "control")) yield return o;
@@ -48,7 +46,7 @@ namespace RotorGame.Tests
             Ship.Velocity = Vector2.Zero;
         }
 
-        static bool Alive(object enemy) => (bool)F(enemy, "m_Alive");
+        static bool Alive(object enemy) => (bool)Field<object>(enemy, "m_Alive");
 
         [Fact]
         public void LevelLoadsShipLaunchesAndTutorialPromptsFollow()
@@ -58,7 +56,7 @@ namespace RotorGame.Tests
             {
                 foreach (object o in NewGame()) yield return o;
                 // Job 12: the level's terrain, objects, light and the player are in the scene.
-                CollisionManager collisions = (CollisionManager)F(Play, "m_CollisionManager");
+                CollisionManager collisions = (CollisionManager)Field<object>(Play, "m_CollisionManager");
                 Assert.Equal(45, collisions.Colliders.Count(c => c.GroupID == CollisionGroup.TERRAIN));
                 Assert.Equal(7, Objects.OfType<Checkpoint>().Count());
                 Assert.Single(Objects.OfType<Door>());
@@ -68,29 +66,29 @@ namespace RotorGame.Tests
                 Assert.False(Ship.Visible);
                 Assert.False(Ship.UnderPlayerControl);
                 // Job 18: voice 1 takes the control the launch handed over.
-                foreach (object o in Until(() => (bool)F(Play, "m_Voice1On"), 900, "voice 1")) yield return o;
+                foreach (object o in Until(() => (bool)Field<object>(Play, "m_Voice1On"), 900, "voice 1")) yield return o;
                 Assert.True(Ship.Visible);
                 Assert.InRange(Vector2.Distance(Ship.Position, One<PlayerStart>().Position - new Vector2(0, 128)), 0, 3);
                 Assert.False(Ship.UnderPlayerControl);
-                foreach (object o in Until(() => ((SpriteSheet)F(Play, "m_Voice1Sheet")).m_Tint.A == 255)) yield return o;
+                foreach (object o in Until(() => ((SpriteSheet)Field<object>(Play, "m_Voice1Sheet")).m_Tint.A == 255)) yield return o;
                 foreach (object o in Press(Buttons.A)) yield return o;
-                Assert.True((bool)F(Play, "m_Voice2On"));
+                Assert.True((bool)Field<object>(Play, "m_Voice2On"));
                 Assert.False(Ship.UnderPlayerControl);
-                foreach (object o in Until(() => ((SpriteSheet)F(Play, "m_Voice2Sheet")).m_Tint.A == 255)) yield return o;
+                foreach (object o in Until(() => ((SpriteSheet)Field<object>(Play, "m_Voice2Sheet")).m_Tint.A == 255)) yield return o;
                 foreach (object o in Press(Buttons.A)) yield return o;
                 Assert.True(Ship.UnderPlayerControl);
-                Assert.True((bool)F(Play, "m_MoveInstructions"));
-                Assert.False((bool)F(Play, "m_ShootInstructions"));
+                Assert.True((bool)Field<object>(Play, "m_MoveInstructions"));
+                Assert.False((bool)Field<object>(Play, "m_ShootInstructions"));
                 // Job 13 (flying): the left stick flies the ship right; +512 swaps the prompts, +1280 ends them.
                 float start = Ship.Position.X;
                 Pad.LeftStick = new Vector2(1, 0);
                 foreach (object o in Until(() => Ship.Position.X > start + 520, 600, "+512")) yield return o;
-                Assert.False((bool)F(Play, "m_MoveInstructions"));
-                Assert.True((bool)F(Play, "m_ShootInstructions"));
+                Assert.False((bool)Field<object>(Play, "m_MoveInstructions"));
+                Assert.True((bool)Field<object>(Play, "m_ShootInstructions"));
                 foreach (object o in Until(() => Ship.Position.X > start + 1290, 600, "+1280")) yield return o;
                 Pad.LeftStick = Vector2.Zero;
-                Assert.False((bool)F(Play, "m_ShootInstructions"));
-                Assert.True((bool)F(Play, "m_ShootInstructionsDone"));
+                Assert.False((bool)Field<object>(Play, "m_ShootInstructions"));
+                Assert.True((bool)Field<object>(Play, "m_ShootInstructionsDone"));
             }
         }
 
@@ -184,7 +182,7 @@ namespace RotorGame.Tests
                 foreach (object o in Until(() => !Ship.Alive, 60, "ship breaks up")) yield return o;
                 Assert.False(Alive(mine));
                 // "continue" is drawn with its A button pulsing.
-                foreach (object o in Until(() => (float)F(Play, "m_Sine") != 0, 60, "continue")) yield return o;
+                foreach (object o in Until(() => (float)Field<object>(Play, "m_Sine") != 0, 60, "continue")) yield return o;
                 foreach (object o in Press(Buttons.A)) yield return o;
                 Assert.True(Ship.Alive);
                 Assert.NotEmpty(Objects.OfType<Spawner>());
@@ -212,7 +210,7 @@ namespace RotorGame.Tests
                 GunTurret gun = One<GunTurret>();
                 Pad.RightStick = Vector2.Zero;
                 Place(2700, -150);
-                foreach (object o in Until(() => (float)F(Ship, "m_Health") < 100, 300, "gun turret hit")) yield return o;
+                foreach (object o in Until(() => (float)Field<object>(Ship, "m_Health") < 100, 300, "gun turret hit")) yield return o;
                 Place(2556, 44);
                 Pad.RightStick = new Vector2(1, -0.1f);
                 foreach (object o in Until(() => !Alive(gun), 300, "gun turret")) yield return o;
@@ -252,10 +250,10 @@ namespace RotorGame.Tests
                 foreach (object o in Until(() => Ship.Position.Y > -450, 120, "knocked down")) yield return o;
                 // Job 15: landing on the switch opens door 1.
                 Door door = One<Door>();
-                Assert.Equal(DoorState.Closed, F(door, "m_CurrentState"));
+                Assert.Equal(DoorState.Closed, Field<object>(door, "m_CurrentState"));
                 Place(6700, 100);
                 Pad.LeftStick = new Vector2(0, -1);
-                foreach (object o in Until(() => DoorState.Open.Equals(F(door, "m_CurrentState")), 300, "door open")) yield return o;
+                foreach (object o in Until(() => DoorState.Open.Equals(Field<object>(door, "m_CurrentState")), 300, "door open")) yield return o;
                 // Job 23: the big button starts the ending, then the end screen, then the main menu.
                 Place(9200, 100);
                 foreach (object o in Until(() => Globals.BIG_BUTTON_HIT, 120, "big button")) yield return o;

@@ -22,8 +22,6 @@ namespace RotorGame.Tests
             Run(script, args);
         }
 
-        static T Field<T>(object o, string name) =>
-            (T)o.GetType().GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(o);
         static int Selected(MenuScreen m) => Field<int>(m, "selectedEntry");
         static string[] Entries(MenuScreen m) => Field<List<MenuEntry>>(m, "menuEntries").Select(e => e.Text).ToArray();
         static GameScreen Top() => Screens.GetScreens().Last();
