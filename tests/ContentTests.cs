@@ -46,7 +46,12 @@ namespace RotorGame.Tests
                 Assert.True(blank.Width == 4 && blank.Height == 4 && px.All(c => c == Color.White));
                 string ascii = new string(Enumerable.Range(32, 95).Select(i => (char)i).ToArray());
                 foreach (string name in new[] { "menufont", "EndFont", "HUDFont", "HUDfont" })
-                    content.Load<SpriteFont>("Fonts/" + name).MeasureString(ascii);
+                {
+                    SpriteFont font = content.Load<SpriteFont>("Fonts/" + name);
+                    font.MeasureString(ascii);
+                    // A space is about half a letter wide, not the one pixel of its empty bitmap.
+                    Assert.True(font.MeasureString("a b").X - font.MeasureString("ab").X > font.MeasureString("n").X / 3, name + ": words run together");
+                }
             }
         }
 

@@ -84,12 +84,19 @@ namespace RotorGame.Tests
             typeof(SoundEffect).GetField("_systemState", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, 0);
             ((List<IntPtr>)typeof(Microsoft.Xna.Framework.Graphics.GraphicsDevice).GetField("_disposeContexts", BindingFlags.Static | BindingFlags.NonPublic).GetValue(null)).Clear();
             // Its pooled sound instances, and the game's music and ambient cues, still hold the
-            // ended game's OpenAL sources.
+            // ended game's OpenAL sources. They and its waves are disposed now, while no OpenAL
+            // context is current: their finalizers would stop and delete the next game's sources
+            // and buffers that have the same ids.
             Audio.MenuMusic = Audio.LevelMusic = Audio.MountainCue = Audio.UndergroundCue = null;
             Audio.ColdCue = Audio.ForestCue = Audio.TechCue = null;
             Type pool = typeof(SoundEffect).Assembly.GetType("Microsoft.Xna.Framework.Audio.SoundEffectInstancePool");
             foreach (string list in new[] { "_playingInstances", "_pooledInstances" })
-                ((System.Collections.IList)pool.GetField(list, BindingFlags.Static | BindingFlags.NonPublic).GetValue(null)).Clear();
+            {
+                System.Collections.IList instances = (System.Collections.IList)pool.GetField(list, BindingFlags.Static | BindingFlags.NonPublic).GetValue(null);
+                foreach (IDisposable instance in instances) instance.Dispose();
+                instances.Clear();
+            }
+            ((IDisposable)typeof(Audio).GetField("waveBank", BindingFlags.Static | BindingFlags.NonPublic).GetValue(null))?.Dispose();
         }
 
         /// <summary>

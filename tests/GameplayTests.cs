@@ -4,6 +4,7 @@ using System.IO;
 using System.Linq;
 using System.Reflection;
 using Microsoft.Xna.Framework;
+using Microsoft.Xna.Framework.GamerServices;
 using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input;
 using Xunit;
@@ -243,6 +244,8 @@ namespace RotorGame.Tests
             Run(Script());
             IEnumerable<object> Script()
             {
+                // A trial ends at checkpoint 6, before the big button: the ending is the full game's.
+                Guide.Purchased = true;
                 foreach (object o in NewGame()) yield return o;
                 foreach (object o in TakeControl()) yield return o;
                 // Job 19: above the limiter line (y -450) the ship is pushed back down.
