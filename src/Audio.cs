@@ -117,6 +117,10 @@ namespace RotorGame
 
 			if (m_DesiredEnvState != m_CurrentEnvState)
 			{
+				// A fade-out still running is ended first, so its cue is stopped before the
+				// previous state is replaced and nothing is left playing.
+				m_EnvCrossfadeOut = 0.0f;
+				TickState(m_CurrentEnvState, gameTime);
 				OnExitState(m_CurrentEnvState);
 				m_PreviousEnvState = m_CurrentEnvState;
 				OnEnterState(m_DesiredEnvState);

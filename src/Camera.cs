@@ -163,7 +163,7 @@ namespace RotorGame
                 m_ShakeOffset = Vector2.Zero;
             }
             // A spring length of zero turns the spring off: velocity is cleared and the camera
-            // jumps to m_TargetPosition every frame.
+            // jumps to its target every frame, so Position + m_HalfScreen equals m_TargetPosition.
             if (m_SpringLength != 0.0f)
             {
                 float distance = Vector2.Distance(m_Position + m_HalfScreen, m_TargetPosition);
@@ -204,7 +204,7 @@ namespace RotorGame
             else
             {
                 m_Velocity = Vector2.Zero;
-                m_Position = m_TargetPosition;
+                m_Position = m_TargetPosition - m_HalfScreen;
             }
 
             // The target comes first, so m_ZoomLerp is the share of the old zoom kept. At 0.99,

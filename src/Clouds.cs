@@ -76,19 +76,20 @@ namespace RotorGame
             base.Draw(gameTime, spriteBatch);
         }
         /// <summary>
-        /// Tints every puff black for one draw, then sets them to White, not to their earlier
-        /// random alpha tints.
+        /// Tints every puff black for one draw, then gives them back their earlier tints.
         /// </summary>
         public void DrawBlack(GameTime gameTime, SpriteBatch spriteBatch)
         {
+            Color[] tints = new Color[m_SpriteParts.Count];
             for (int i = 0; i < m_SpriteParts.Count; ++i)
             {
+                tints[i] = m_SpriteParts[i].m_Tint;
                 m_SpriteParts[i].m_Tint = Color.Black;
             }
             Draw(gameTime, spriteBatch);
             for (int i = 0; i < m_SpriteParts.Count; ++i)
             {
-                m_SpriteParts[i].m_Tint = Color.White;
+                m_SpriteParts[i].m_Tint = tints[i];
             }
         }
     }

@@ -154,17 +154,18 @@ namespace RotorGame
                 {
                     m_ResponseAccumulator.Direction += response.Direction;           
                     m_ResponseAccumulator.Magnitude += response.Magnitude;
-                    // Normalising a zero vector gives NaN, so opposite directions that add up to
-                    // zero leave a NaN normal.
-                    m_ResponseAccumulator.Direction.Normalize();
+                    // Opposite directions that add up to zero are left at zero, since normalising a
+                    // zero vector gives NaN.
+                    if (m_ResponseAccumulator.Direction != Vector2.Zero)
+                        m_ResponseAccumulator.Direction.Normalize();
                     m_LastCollisionNormal = m_ResponseAccumulator.Direction;
                     m_LastCollisionGroup = response.ColliderIDA == m_ColliderID ? response.GroupIDB : response.GroupIDA;
 
-                    // Keeps the first tag seen until it is reset to -1; it is not cleared in this
-                    // class.
+                    // Keeps the other collider's first tag seen until it is reset to -1; it is not
+                    // cleared in this class.
                     if (m_LastCollisionTag == -1)
                     {
-                        m_LastCollisionTag = response.TagA != -1 ? response.TagA : response.TagB;
+                        m_LastCollisionTag = response.ColliderIDA == m_ColliderID ? response.TagB : response.TagA;
                     }
                 }
             }

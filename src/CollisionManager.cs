@@ -252,8 +252,9 @@ namespace RotorGame
                                     // do the collision test if we are not disregarding
                                     if (!disregard)
                                     {
-                                        // broad phase condition checks
-                                        disregard = true;
+                                        // broad phase condition checks; with the broad phase off
+                                        // every pair is tested
+                                        disregard = BroadPhaseEnabled;
                                         int area = 0;
                                         for (int k = 0; k < collider1.BroadPhaseAreas.Count; k++)
                                         {
@@ -402,9 +403,10 @@ namespace RotorGame
                 {
                     response.Direction = origin - (m_Colliders[i] as CircleCollider).Center;
                 }
-                // A collider sitting exactly on origin gives a zero vector, and normalizing it
-                // produces NaN components.
-                response.Direction.Normalize();
+                // A collider sitting exactly on origin gives a zero vector, which is left as it is
+                // since normalizing it produces NaN components.
+                if (response.Direction != Vector2.Zero)
+                    response.Direction.Normalize();
                 m_Colliders[i].ApplyCollision(response);
             }
         }

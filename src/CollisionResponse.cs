@@ -42,11 +42,13 @@ namespace RotorGame
         }
         public CollisionResponse Inverse()
         {
-            // This does not copy the object; it changes this same response in place and returns
-            // it. TagB is left unchanged.
+            // This does not copy the object; it changes this same response in place, with the A
+            // and B sides swapped, and returns it.
             CollisionResponse inverseResponse = this;
             inverseResponse.Direction *= -1;
-            inverseResponse.TagA = inverseResponse.TagB;
+            (inverseResponse.TagA, inverseResponse.TagB) = (inverseResponse.TagB, inverseResponse.TagA);
+            (inverseResponse.ColliderIDA, inverseResponse.ColliderIDB) = (inverseResponse.ColliderIDB, inverseResponse.ColliderIDA);
+            (inverseResponse.GroupIDA, inverseResponse.GroupIDB) = (inverseResponse.GroupIDB, inverseResponse.GroupIDA);
             return inverseResponse;
         }
     }

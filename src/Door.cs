@@ -193,7 +193,7 @@ namespace RotorGame
             {
                 // OnEnterState adds to the timer for OpeningLocks rather than assigning it, so the
                 // delay lengthens the first unlock stage. With a 2 s delay that stage lasts 2.75
-                // s.
+                // s, and the locks hold still for the first 2 s.
                 m_Timer += m_Delay;
                 Open();
             }
@@ -308,14 +308,14 @@ namespace RotorGame
                     {
                         // Progress runs from 0 to 1. Example: 0.375 s left of 0.75 gives 0.5, so
                         // each lock has turned by Pi/2 and its source width is (int)(73 * 0.5) =
-                        // 36.
-                        float offset = 1-(m_Timer / m_LockOpenTime);
+                        // 36. Time left beyond m_LockOpenTime is an auto-open delay and counts as 0.
+                        float offset = 1-(Math.Min(m_Timer, m_LockOpenTime) / m_LockOpenTime);
 
                         m_SpriteParts[0].m_Angle = -MathHelper.PiOver2 + (offset * m_Lock1OpenRotation);
                         m_SpriteParts[1].m_Angle = MathHelper.PiOver2  +(offset * m_Lock2OpenRotation);
 
-                        m_SpriteParts[0].m_Source.Width = (int)(73 * (m_Timer / m_LockOpenTime));
-                        m_SpriteParts[1].m_Source.Width = (int)(73 * (m_Timer / m_LockOpenTime));
+                        m_SpriteParts[0].m_Source.Width = (int)(73 * (1 - offset));
+                        m_SpriteParts[1].m_Source.Width = (int)(73 * (1 - offset));
 
                         // Once the truncated width reaches 0 the locks are made transparent.
                         if (m_SpriteParts[0].m_Source.Width == 0)

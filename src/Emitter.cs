@@ -52,6 +52,7 @@ namespace RotorGame
         public Vector2  velocity;
         public float    angularVelocity;
         public float    scale;
+        public float    trailScale = 1;
 
         public float    timer;
         public float    duration;
@@ -200,7 +201,7 @@ namespace RotorGame
 
                 m_Particles[i].position += m_Particles[i].velocity * (float)gameTime.ElapsedGameTime.TotalSeconds;
 
-                m_Particles[i].scale     = controller.startScale + (controller.endScale - controller.startScale) * (m_Particles[i].timer / m_Particles[i].duration);
+                m_Particles[i].scale     = m_Particles[i].trailScale * (controller.startScale + (controller.endScale - controller.startScale) * (m_Particles[i].timer / m_Particles[i].duration));
 
                 // A zero avoidPoint disables avoidance. Inside a 32-pixel box around the point, a
                 // push of 48/len points away from it. Example: at 16 px the push is 3 per frame.
@@ -230,10 +231,10 @@ namespace RotorGame
                 }
 
                 m_Particles[i].hitGround = false;
-                // Ground is the Y the particle was emitted at. A falling particle below it bounces
-                // once, takes a re-step, and is then set to expire next frame.
+                // Ground is the world Y the particle was emitted at. A falling particle below it
+                // bounces once, takes a re-step, and is then set to expire next frame.
                 if (m_CollideGround 
-                    && m_Particles[i].position.Y + m_LastParentPosition.Y > m_Particles[i].emitY
+                    && m_Particles[i].position.Y > m_Particles[i].emitY
                     && m_Particles[i].velocity.Y > 0)
                 {
                     m_Particles[i].velocity.Y *= -1;
@@ -304,9 +305,9 @@ namespace RotorGame
                 parentScale         = parent.Scale * m_Scale;
             }
 
-            // The whole batch is culled by the first particle only, with a 512-pixel margin.
-            // parent is dereferenced here even when it is null.
-            if (!parent.SceneManager.Camera.InFrustum(m_Particles[0].position + parentOffset, 512))
+            // The whole batch is culled by the first particle only, with a 512-pixel margin. With
+            // no parent there is no camera to cull by, so everything is drawn.
+            if (parent != null && !parent.SceneManager.Camera.InFrustum(m_Particles[0].position + parentOffset, 512))
             {
                 return;
             }
@@ -374,7 +375,7 @@ namespace RotorGame
             // Start position is the parent position plus the offset, jittered up to startRange on
             // each axis.
             p.position      = m_Parent.Position + m_Offset + new Vector2(Globals.RandFloatRange(-1, 1) * building.startRange.X, Globals.RandFloatRange(-1, 1) * building.startRange.Y);
-            p.emitY         = (int)(m_LastParentPosition.Y + m_Offset.Y);
+            p.emitY         = (int)(m_Parent.Position.Y + m_Offset.Y);
 
             if (m_Sequential)
             {
@@ -426,15 +427,15 @@ namespace RotorGame
                 {
                     Particle tp     = new Particle();
                     tp.controller   = building;
-                    // Trail copies start at m_Offset alone, not at the parent position used for
-                    // the head particle.
-                    tp.position     = m_Offset;
+                    // Trail copies start where the head particle starts.
+                    tp.position     = p.position;
                     tp.emitY        = p.emitY;
                     tp.texture      = p.texture;
                     tp.timer        = 0;
                     tp.duration     = p.duration;
                     tp.velocity     = p.velocity;
                     tp.scale        = 1 - (float)i / 4;
+                    tp.trailScale   = tp.scale;
                     tp.delay        = (float)0.065f*i;
 
                     m_Particles.Add(tp);

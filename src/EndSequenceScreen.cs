@@ -157,7 +157,7 @@ namespace RotorGame
             float wheelDelta = InputHandler.WheelDelta();
             if (wheelDelta != 0)
             {
-                ScreenManager.SceneManager.Camera.SetZoom(ScreenManager.SceneManager.Camera.Zoom * 1 + wheelDelta * 0.001f);
+                ScreenManager.SceneManager.Camera.SetZoom(ScreenManager.SceneManager.Camera.Zoom * (1 + wheelDelta * 0.001f));
             }
 
             // fadeTimer counts down from 4 while fade drops from 1 to 0. The last step can take
@@ -248,9 +248,9 @@ namespace RotorGame
                 spawner2.Update(gameTime);
             }
 
-            // This can run on every frame while zoom stays below 0.3, so the menu load request may
-            // be repeated.
-            if (ScreenManager.SceneManager.Camera.Zoom < 0.3f)
+            // The menu is requested once: the screen keeps updating while it transitions off, and
+            // zoom stays below 0.3.
+            if (ScreenManager.SceneManager.Camera.Zoom < 0.3f && !IsExiting)
             {
                 playerShip.m_RotorCue.Stop(AudioStopOptions.Immediate);
                 playerShip.ToBeRemoved = true;

@@ -218,7 +218,7 @@ namespace RotorGame
                 XmlSerializer serializer = new XmlSerializer(typeof(Level));
                 // Reads through TitleContainer, so levelname is a path inside the title's deployed
                 // files.
-                Stream outfile = TitleContainer.OpenStream(save);
+                using Stream outfile = TitleContainer.OpenStream(save);
                 levelholder = (Level)serializer.Deserialize(outfile);
                 level = levelholder;
                 outfile.Close();
@@ -240,7 +240,7 @@ namespace RotorGame
             try
             {
                 String save = levelname;
-                Stream outfile = new FileStream(save, FileMode.Create);
+                using Stream outfile = new FileStream(save, FileMode.Create);
                 XmlSerializer serializer = new XmlSerializer(typeof(Level));
                 serializer.Serialize(outfile, level);
                 outfile.Close();

@@ -417,7 +417,7 @@ namespace RotorGame
                 List<int> explosionFrames = new List<int>() { 0, 1, 2, 3, 4, 5, 6, 7, 8, 9, 10 };
                 // Prepending 0 to 14 copies of frame 0 staggers the start of each of the four
                 // explosions at random.
-                for (int j = 0; j < Globals.RandIntRange(0, 15); j++)
+                for (int j = 0, count = Globals.RandIntRange(0, 15); j < count; j++)
                 {
                     explosionFrames.Insert(0, 0);
                 }

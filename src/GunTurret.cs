@@ -86,7 +86,7 @@ namespace RotorGame
             m_BarrelSpeed = 1.25f;
             // Only changed by stepping toward the aim in Update, so the first shots follow this
             // starting angle.
-            m_GunAngle = (float)Math.PI * 1.5f;
+            m_GunAngle = (float)Math.PI;
             m_GunDirection = new Vector2(0, -1);
             m_ReloadTime = 0.5f;
             m_ReloadTimer = 0;
@@ -370,7 +370,7 @@ namespace RotorGame
 
                 // Zero to fourteen extra leading copies of frame 0 stagger the four blasts so they
                 // don't burst in unison.
-                for (int j = 0; j < Globals.RandIntRange(0, 15); j++)
+                for (int j = 0, count = Globals.RandIntRange(0, 15); j < count; j++)
                 {
                     frames.Insert(0, 0);
                 }

@@ -71,10 +71,17 @@ namespace RotorGame
         /// <param name="player"></param>
         public void CheckPlayer(PlayerShip player)
         {
-            // If the ship is not colliding with us return
-            if (player.Position.X > m_NodeList[m_NodeList.Count - 1].X)
+            // The player is compared in the limiter's own space, where the nodes are.
+            Vector2 playerPosition = player.Position - m_Position;
+
+            // A limiter with no nodes has no line yet.
+            if (m_NodeList.Count == 0)
                 return;
-            if (player.Position.X < m_NodeList[0].X)
+
+            // If the ship is not colliding with us return
+            if (playerPosition.X > m_NodeList[m_NodeList.Count - 1].X)
+                return;
+            if (playerPosition.X < m_NodeList[0].X)
                 return;
 
             // Get the 2 closest nodes to the object
@@ -86,7 +93,7 @@ namespace RotorGame
             // Finds the two nodes nearest the player by X distance only.
             for (int i = 0; i < m_NodeList.Count; i++)
             {
-                float distance = MathHelper.Distance(m_NodeList[i].X, player.Position.X);
+                float distance = MathHelper.Distance(m_NodeList[i].X, playerPosition.X);
 
                 if (distance < distance1)
                 {
@@ -108,8 +115,8 @@ namespace RotorGame
             if (closeNode1 == -1 || closeNode2 == -1)
                 return;
             
-            // Interpolate between the two points
-            distance1 = Vector2.Distance(m_NodeList[closeNode1], m_NodeList[closeNode2]);
+            // Interpolate between the two points, by their horizontal gap
+            distance1 = MathHelper.Distance(m_NodeList[closeNode1].X, m_NodeList[closeNode2].X);
 
            float lineHeight = 0;
 
@@ -117,18 +124,18 @@ namespace RotorGame
            {
             lineHeight = MathHelper.Lerp(m_NodeList[closeNode1].Y,
                 m_NodeList[closeNode2].Y,
-                (player.Position.X - m_NodeList[closeNode1].X) / distance1);
+                (playerPosition.X - m_NodeList[closeNode1].X) / distance1);
            }
            else
            {
             lineHeight = MathHelper.Lerp(m_NodeList[closeNode2].Y,
                 m_NodeList[closeNode1].Y,
-                (player.Position.X - m_NodeList[closeNode2].X) / distance1);
+                (playerPosition.X - m_NodeList[closeNode2].X) / distance1);
            }
 
             // Screen Y grows downward, so a line height greater than the ship's Y means the ship
             // is above the line.
-            if (lineHeight > player.Position.Y)
+            if (lineHeight > playerPosition.Y)
             {
                 // Constant downward push plus a sputter each frame the ship is above the line.
                 player.Acceleration += new Vector2(0, 1600);

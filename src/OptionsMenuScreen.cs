@@ -137,8 +137,8 @@ namespace RotorGame
             if (m_FirstEntryUpdate && selectedEntry != -1)
             {
                 m_FirstEntryUpdate = false;
-                // Moves left of the entry by half its scaled width plus 48 pixels and up 8.
-                m_NodeTargetPosition = menuEntries[selectedEntry].Position - new Vector2(menuEntries[selectedEntry].Scale * (menuEntries[selectedEntry].GetWidth(this, false) * 0.5f) + 48.0f, 8.0f);
+                // The same target as every later update, so the marker stays where it is placed.
+                m_NodeTargetPosition = menuEntries[selectedEntry].Position + new Vector2(-16.0f, 24.0f);
                 m_NodePosition = m_NodeTargetPosition;
             }
         }
@@ -252,16 +252,15 @@ namespace RotorGame
                         case 0:
                             {
                                 // Maps the mouse X along the bar: 100 pixels right of the entry is
-                                // 0, and 291 pixels further is 1. Only the lower bound is clamped
-                                // here.
+                                // 0, and 291 pixels further is 1, clamped to that range.
                                 Globals.SOUND_VOLUME = (InputHandler.MousePosition().X - (menuEntries[0].Position.X + 100.0f)) / 291.0f;
-                                Globals.SOUND_VOLUME = Math.Max(0.0f, Globals.SOUND_VOLUME);
+                                Globals.SOUND_VOLUME = MathHelper.Clamp(Globals.SOUND_VOLUME, 0.0f, 1.0f);
                             }
                             break;
                         case 1:
                             {
                                 Globals.MUSIC_VOLUME = (InputHandler.MousePosition().X - (menuEntries[1].Position.X + 100.0f)) / 291.0f;
-                                Globals.MUSIC_VOLUME = Math.Max(0.0f, Globals.MUSIC_VOLUME);
+                                Globals.MUSIC_VOLUME = MathHelper.Clamp(Globals.MUSIC_VOLUME, 0.0f, 1.0f);
                             }
                             break;
                         default:

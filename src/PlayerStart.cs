@@ -73,9 +73,9 @@ namespace RotorGame
                 {
                     // Start falling
                     m_IntroFalling = true;
-                    // When settled, the target moves 256 down again for the fall stage, which
-                    // eases faster at 30% per frame.
-                    m_BasePosition.Y += 256;
+                    // When settled, the target moves 128 down to the spawn point for the fall
+                    // stage, which eases faster at 30% per frame.
+                    m_BasePosition.Y += 128;
                 }
             }
             else

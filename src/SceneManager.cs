@@ -201,25 +201,25 @@ namespace RotorGame
             for (int i = 0; i < m_SceneObjects.Count; i++)
             {
                 if (m_SceneObjects[i].Destroyed)
-                    m_SceneObjects.RemoveAt(i);
+                    m_SceneObjects.RemoveAt(i--);
             }
 
             for (int i = 0; i < m_Projectiles.Count; i++)
             {
                 if (m_Projectiles[i].Destroyed)
-                    m_Projectiles.RemoveAt(i);
+                    m_Projectiles.RemoveAt(i--);
             }
 
             for (int i = 0; i < m_Explosions.Count; i++)
             {
                 if (m_Explosions[i].ToBeRemoved)
-                    m_Explosions.RemoveAt(i);
+                    m_Explosions.RemoveAt(i--);
             }
 
             for (int i = 0; i < m_Lights.Count; i++)
             {
                 if (m_Lights[i].ToBeRemoved)
-                    m_Lights.RemoveAt(i);
+                    m_Lights.RemoveAt(i--);
                 
             }
 
@@ -246,6 +246,8 @@ namespace RotorGame
                 // the back buffer.
                 m_Game.GraphicsDevice.SetRenderTarget(RotorGame.BloomComponent.sceneRenderTarget);                
             }
+            else if (activeScreen)
+                m_Game.GraphicsDevice.SetRenderTarget(null);
 
 
             if (clearScreen)
@@ -374,7 +376,7 @@ namespace RotorGame
                 {
                     if (m_SceneObjects[i].Layer >= layerMaskDepth && m_SceneObjects[i].BlendState != BlendState.AlphaBlend && !m_SceneObjects[i].RelativeToCamera)
                     {
-                        spriteBatch.Begin(SpriteSortMode.Immediate, m_SceneObjects[i].BlendState, SamplerState.LinearWrap, DepthStencilState.Default, RasterizerState.CullCounterClockwise, null, m_SceneCamera.ViewMatrix);
+                        spriteBatch.Begin(SpriteSortMode.Immediate, m_SceneObjects[i].BlendState, SamplerState.LinearWrap, DepthStencilState.Default, RasterizerState.CullCounterClockwise);
                         m_SceneObjects[i].Draw(gameTime, spriteBatch);
                         spriteBatch.End();
                     }
@@ -384,7 +386,7 @@ namespace RotorGame
                 {
                     if (m_SceneObjects[i].BlendState != BlendState.AlphaBlend && m_SceneObjects[i].RelativeToCamera)
                     {
-                        spriteBatch.Begin(SpriteSortMode.Immediate, m_SceneObjects[i].BlendState, SamplerState.LinearWrap, DepthStencilState.Default, RasterizerState.CullCounterClockwise);
+                        spriteBatch.Begin(SpriteSortMode.Immediate, m_SceneObjects[i].BlendState, SamplerState.LinearWrap, DepthStencilState.Default, RasterizerState.CullCounterClockwise, null, m_SceneCamera.ViewMatrix);
                         m_SceneObjects[i].Draw(gameTime, spriteBatch);
                         spriteBatch.End();
                     }
@@ -558,8 +560,9 @@ namespace RotorGame
 
         /// <summary>
         /// Destroy is called on each object before the lists are emptied. Init then rebuilds the
-        /// lists, the camera, the content manager and the render targets, so the camera set just
-        /// above is replaced. Shadow casters are not cleared here.
+        /// lists, the camera, the content manager and the render targets (the old targets are
+        /// disposed first), so the camera set just above is replaced. Shadow casters are not
+        /// cleared here.
         /// </summary>
         public void Clear()
         {
@@ -575,6 +578,8 @@ namespace RotorGame
             m_Lights.Clear();
 
             Camera = new Camera(Globals.SCREEN_WIDTH,Globals.SCREEN_HEIGHT);
+            m_LightTarget.Dispose();
+            m_SummationTarget.Dispose();
             Init();
         }
 

@@ -147,6 +147,7 @@ namespace RotorGame
       base.UnloadContent();
 
       content.Unload();
+      videoPlayer.Dispose();
     }
 
     public override void Update(GameTime gameTime, bool otherScreenHasFocus, bool coveredByOtherScreen)

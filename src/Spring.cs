@@ -109,8 +109,9 @@ namespace RotorGame
             x = X - RestLength;
 
             normal = m_StartNode.Position - m_EndNode.Position;
-            // With the two nodes at the same spot, normal becomes NaN, and so do both positions.
-            normal.Normalize();
+            // With the two nodes at the same spot there is no direction, so nothing is moved.
+            if (normal != Vector2.Zero)
+                normal.Normalize();
 
             // Half the stretch goes to each end, so two free masses move x/2 each. Example: length
             // 12, rest 10 gives 1 each.
@@ -120,7 +121,8 @@ namespace RotorGame
             // moved.
             if (m_StartNode.IsAnchor)
             {
-                m_EndNode.Position += F * 2;
+                if (!m_EndNode.IsAnchor)
+                    m_EndNode.Position += F * 2;
             }
             else if (m_EndNode.IsAnchor)
             {

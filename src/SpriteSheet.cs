@@ -91,6 +91,7 @@ namespace RotorGame
             //set up frames for the motion blur
             m_BlurFrames = new List<Rectangle>();
             m_BlurAlpha = new List<float>();
+            m_MotionBlurFadeSpeed = 7.0f;
 
             m_KillWhenFinished = false;
         }
@@ -291,8 +292,9 @@ namespace RotorGame
 						//remove the old one if we're overwriting
 						m_Animations.RemoveAt(i);
 						// The replacement is appended at the end, not put back at i, so the
-						// indices of later animations shift. If one of them was current,
-						// m_CurrentAnimation may now point at a different animation.
+						// indices of later animations shift; a current one among them is followed.
+						if (m_CurrentAnimation > i)
+							m_CurrentAnimation--;
 						break;
 					}
 					else

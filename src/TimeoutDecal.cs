@@ -68,7 +68,7 @@ namespace RotorGame
 
             m_CountdownTimer -= (float)gameTime.ElapsedGameTime.TotalSeconds;
 
-            m_SpriteParts[0].m_Tint.A = (byte)(255.0f * (m_Alpha));
+            m_SpriteParts[0].m_Tint.A = (byte)(255.0f * MathHelper.Max(m_Alpha, 0.0f));
 
             if (m_CountdownTimer <= 0)
             {
@@ -77,7 +77,7 @@ namespace RotorGame
                 {
                     // Fades at 1.0 alpha per second, so from 0.8 it takes about 0.8 s.
                     m_Alpha -= 1.0f * (float)gameTime.ElapsedGameTime.TotalSeconds;
-                    m_SpriteParts[0].m_Tint.A = (byte)(255.0f * (m_Alpha));      
+                    m_SpriteParts[0].m_Tint.A = (byte)(255.0f * MathHelper.Max(m_Alpha, 0.0f));      
                 }
                 else
                 {

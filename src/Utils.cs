@@ -88,9 +88,10 @@ class Utils
         int lastWhiteSpace = 0;
         int startSubstring = 0;
 
-        for (int i = 0; i < msg.Length; i++)
+        // The end of the text is checked like a space, so the last word is measured too.
+        for (int i = 0; i <= msg.Length; i++)
         {
-            if (msg[i] == ' ')
+            if (i == msg.Length || msg[i] == ' ')
             {
                 if (font.MeasureString(msg.Substring(startSubstring, i - startSubstring)).X * scale < lineLength)
                 {

@@ -35,7 +35,7 @@ namespace Microsoft.Xna.Framework.Media
         }
     }
 
-    public class VideoPlayer
+    public class VideoPlayer : IDisposable
     {
         Video m_Video;
         Stopwatch m_Clock = new Stopwatch();
@@ -56,6 +56,12 @@ namespace Microsoft.Xna.Framework.Media
         public Texture2D GetTexture()
         {
             return m_Video.m_Frame;
+        }
+
+        /// <summary>Stops playback; the clip's frame belongs to the content manager.</summary>
+        public void Dispose()
+        {
+            m_Video = null;
         }
     }
 }

@@ -52,6 +52,9 @@ namespace RotorGame.Tests
                     // A space is about half a letter wide, not the one pixel of its empty bitmap.
                     Assert.True(font.MeasureString("a b").X - font.MeasureString("ab").X > font.MeasureString("n").X / 3, name + ": words run together");
                 }
+                // Wrapping measures the last word too.
+                SpriteFont menu = content.Load<SpriteFont>("Fonts/menufont");
+                Assert.Equal("aaa bbb\n ccc", Utils.SplitString("aaa bbb ccc", menu, 1, (int)menu.MeasureString("aaa bbb c").X));
             }
         }
 

@@ -108,6 +108,76 @@ namespace RotorGame.Tests
         }
 
         [Fact]
+        public void SceneRemovalUnbloomedDrawCloudsParticlesAndAutoDoorHoldTheirRules()
+        {
+            Run(Script());
+            IEnumerable<object> Script()
+            {
+                foreach (object o in NoScreens()) yield return o;
+                SceneManager scene = new SceneManager(Pad.Game);
+                scene.Init();
+                SpriteBatch batch = ((RotorGame)Pad.Game).SpriteBatch;
+                // Two neighbouring lights flagged in one frame both leave.
+                PointLight a = new PointLight(), b = new PointLight();
+                scene.AddLight(a);
+                scene.AddLight(b);
+                a.ToBeRemoved = b.ToBeRemoved = true;
+                scene.Update(Frame, true);
+                Assert.Empty(scene.Lights);
+                // Lit but without bloom, the scene ends up on the back buffer, not in the light map.
+                scene.Draw(batch, Frame, true, true, false, false);
+                Assert.Empty(Globals.GraphicsDevice.GetRenderTargets());
+                // Drawing the clouds black keeps their own tints.
+                Clouds clouds = new Clouds();
+                clouds.Init();
+                clouds.Load(scene.Content);
+                clouds.SceneManager = scene;
+                Color[] tints = clouds.m_SpriteParts.Select(p => p.m_Tint).ToArray();
+                batch.Begin();
+                clouds.DrawBlack(Frame, batch);
+                batch.End();
+                Assert.Equal(tints, clouds.m_SpriteParts.Select(p => p.m_Tint));
+
+                // A spark shot up with a trail: the trail starts on the head at its own scale, and
+                // the spark bounces where it was emitted, not at the top of its arc.
+                SceneObject parent = new SceneObject { Position = new Vector2(400, 300) };
+                parent.SceneManager = scene;
+                Emitter emitter = new Emitter(new[] { "particle" }, false, 16, 16, true, parent);
+                emitter.Load(scene.Content);
+                emitter.NewType("spark", new int[0], false);
+                emitter.SetMotion("spark", -MathHelper.PiOver2, 200, 1, 0, 0, 0, 0, 0, false);
+                emitter.SetGravity("spark", new Vector2(0, 10));
+                emitter.Emit("spark", true);
+                Assert.All(emitter.m_Particles, p => Assert.Equal(new Vector2(400, 300), p.position));
+                Particle head = emitter.m_Particles[0], last = emitter.m_Particles[3];
+                batch.Begin();
+                emitter.Draw(parent, batch);
+                batch.End();
+                for (int i = 0; i < 60 && !head.hitGround; i++)
+                {
+                    emitter.Update(Frame);
+                    if (i == 20)
+                        Assert.Equal(0.25f, last.scale, 3);
+                }
+                Assert.True(head.hitGround);
+                Assert.InRange(head.position.Y, 290, 310);
+                batch.Begin();
+                emitter.Draw(null, batch);
+                batch.End();
+
+                // An auto door's delay holds the locks shut instead of winding them backwards.
+                Door door = new Door { m_Auto = true, m_Delay = 1 };
+                door.Init();
+                scene.AddSceneObject(door);
+                for (int i = 0; i < 90; i++)
+                {
+                    scene.Update(Frame, true);
+                    Assert.InRange(door.m_SpriteParts[0].m_Source.Width, 0, 73);
+                }
+            }
+        }
+
+        [Fact]
         public void CircleCloses()
         {
             PrimitiveLine line = new PrimitiveLine();
@@ -197,6 +267,45 @@ namespace RotorGame.Tests
                 Assert.True(click.IsPlaying);
                 foreach (object o in Until(() => click.IsStopped, 120, "one-shot end")) yield return o;
             }
+        }
+
+        [Fact]
+        public void CollisionsReachBothSidesAndOpposingPushesStayFinite()
+        {
+            CollisionManager manager = new CollisionManager(null) { Camera = new Camera(1280, 720) };
+            manager.Init();
+            CircleCollider Add(float x, CollisionGroup group, int tag)
+            {
+                CircleCollider c = new CircleCollider { Center = new Vector2(x, 0), Radius = 20, GroupID = group, Tag = tag };
+                c.CalculateBroadPhaseAreas();
+                manager.AddCollider(c);
+                return c;
+            }
+            // The later collider is side A of the pair, so the ship, added first, gets the inverse.
+            CircleCollider ship = Add(0, CollisionGroup.PLAYER, -1);
+            CircleCollider spikes = Add(30, CollisionGroup.TERRAIN, 99);
+            CircleCollider rock = Add(-30, CollisionGroup.TERRAIN, -1);
+            manager.DoCollision();
+            Assert.Equal(99, ship.LastCollisionTag);
+            Assert.True(ship.IsCollidingWith(spikes.ColliderID) && spikes.IsCollidingWith(ship.ColliderID));
+            // Squeezed between the two, the pushes cancel.
+            Assert.False(float.IsNaN(ship.LastCollisionNormal.X));
+            // A global force from a collider's own centre has no direction.
+            manager.ApplyGlobalForce(rock.Center, 100);
+            Assert.False(float.IsNaN(rock.LastCollisionNormal.X));
+        }
+
+        [Fact]
+        public void SpringWithMassesAtOnePointAndCameraWithoutSpringHoldTheirPlace()
+        {
+            Spring spring = new Spring(10, 10, 10, 1) { StartNode = new Mass(), EndNode = new Mass() };
+            spring.Update(Frame);
+            Assert.Equal(Vector2.Zero, spring.EndNode.Position);
+            // With the spring off the camera snaps to where SetPosition would put it.
+            Camera camera = new Camera(1280, 720) { SpringLength = 0 };
+            camera.SetTarget(new Vector2(300, 200));
+            camera.Update(Frame);
+            Assert.Equal(new Vector2(-300, -200), camera.Position);
         }
     }
 }

@@ -251,6 +251,18 @@ namespace RotorGame.Tests
                 // Job 19: above the limiter line (y -450) the ship is pushed back down.
                 Place(1000, -550);
                 foreach (object o in Until(() => Ship.Position.Y > -450, 120, "knocked down")) yield return o;
+                // A limiter's nodes are relative to its Position and its line is interpolated by
+                // horizontal gap; one with no nodes lets the ship be.
+                new HeightLimiter().CheckPlayer(Ship);
+                HeightLimiter slope = new HeightLimiter { Position = new Vector2(0, 100) };
+                slope.AddNode(new Vector2(0, -450));
+                slope.AddNode(new Vector2(2000, -1450));
+                Place(1000, -870);
+                float pushed = Ship.Acceleration.Y + 1600;
+                slope.CheckPlayer(Ship);
+                Place(1000, -830);
+                slope.CheckPlayer(Ship);
+                Assert.Equal(pushed, Ship.Acceleration.Y);
                 // Job 15: landing on the switch opens door 1.
                 Door door = One<Door>();
                 Assert.Equal(DoorState.Closed, Field<object>(door, "m_CurrentState"));
@@ -264,11 +276,16 @@ namespace RotorGame.Tests
                 foreach (object o in Until(() => Screen<EndSequenceScreen>() != null, 900, "end screen")) yield return o;
                 Assert.Equal(0, Globals.CurrentSave.checkpoint);
                 // Job 27 on the end screen: once the slow zoom-out begins, three wheel notches down
-                // zoom out by 0.36 more (and shorten the wait).
+                // take 12% off the zoom each (and shorten the wait).
                 foreach (object o in Until(() => Screens.SceneManager.Camera.Zoom < 0.95f, 900, "zoom-out")) yield return o;
                 float zoom = Screens.SceneManager.Camera.Zoom;
                 Xdo("click --repeat 3 5");
-                foreach (object o in Until(() => Screens.SceneManager.Camera.Zoom < zoom - 0.3f, 60, "zoom")) yield return o;
+                foreach (object o in Until(() => Screens.SceneManager.Camera.Zoom < zoom * 0.7f, 60, "zoom")) yield return o;
+                // The menu is asked for once, not again on each frame of the two-second fade.
+                foreach (object o in Until(() => Screen<LoadingScreen>() != null, 1800, "loading")) yield return o;
+                LoadingScreen loading = Screen<LoadingScreen>();
+                foreach (object o in Wait(5)) yield return o;
+                Assert.Same(loading, Screen<LoadingScreen>());
                 foreach (object o in Until(() => Screen<MainMenuScreen>() != null && Screen<LoadingScreen>() == null, 1800, "menu")) yield return o;
                 Assert.Null(Screen<EndSequenceScreen>());
             }

@@ -88,6 +88,9 @@ namespace BloomPostprocess
             if (sceneRenderTarget != null)
                 sceneRenderTarget.Dispose();
 
+            if (finalTarget != null)
+                finalTarget.Dispose();
+
             if (renderTarget1 != null)
                 renderTarget1.Dispose();
 
