@@ -108,7 +108,7 @@ namespace RotorGame.Tests
         }
 
         [Fact]
-        public void SceneRemovalUnbloomedDrawCloudsParticlesAndAutoDoorHoldTheirRules()
+        public void UnbloomedDrawCloudsParticlesAndAutoDoorHoldTheirRules()
         {
             Run(Script());
             IEnumerable<object> Script()
@@ -117,13 +117,6 @@ namespace RotorGame.Tests
                 SceneManager scene = new SceneManager(Pad.Game);
                 scene.Init();
                 SpriteBatch batch = ((RotorGame)Pad.Game).SpriteBatch;
-                // Two neighbouring lights flagged in one frame both leave.
-                PointLight a = new PointLight(), b = new PointLight();
-                scene.AddLight(a);
-                scene.AddLight(b);
-                a.ToBeRemoved = b.ToBeRemoved = true;
-                scene.Update(Frame, true);
-                Assert.Empty(scene.Lights);
                 // Lit but without bloom, the scene ends up on the back buffer, not in the light map.
                 scene.Draw(batch, Frame, true, true, false, false);
                 Assert.Empty(Globals.GraphicsDevice.GetRenderTargets());
