@@ -91,11 +91,6 @@ namespace RotorGame
 
         // Extras
         private bool                m_CollideGround;
-        /// <summary>
-        /// Parent position including parallax, taken at the last Draw. Both the ground test and
-        /// emitY use it.
-        /// </summary>
-        private Vector2             m_LastParentPosition;
 
         private bool                m_Sequential;
         private int                 m_SequenceCounter;
@@ -299,7 +294,6 @@ namespace RotorGame
                 // Maps layer from -1..1 onto the 0..1 depth range that SpriteBatch accepts.
                 layer = (layer + 1) * 0.5f;
 
-                m_LastParentPosition= parent.Position + offset;
                 parentOffset        = offset;
                 parentAngle         = parent.Angle + m_Angle;
                 parentScale         = parent.Scale * m_Scale;

@@ -221,7 +221,6 @@ namespace RotorGame
                 using Stream outfile = TitleContainer.OpenStream(save);
                 levelholder = (Level)serializer.Deserialize(outfile);
                 level = levelholder;
-                outfile.Close();
 
                 return true;
             }
@@ -243,7 +242,6 @@ namespace RotorGame
                 using Stream outfile = new FileStream(save, FileMode.Create);
                 XmlSerializer serializer = new XmlSerializer(typeof(Level));
                 serializer.Serialize(outfile, level);
-                outfile.Close();
 
                 return true;
             }

@@ -137,8 +137,6 @@ namespace RotorGame
             if (m_FirstEntryUpdate && selectedEntry != -1)
             {
                 m_FirstEntryUpdate = false;
-                // The same target as every later update, so the marker stays where it is placed.
-                m_NodeTargetPosition = menuEntries[selectedEntry].Position + new Vector2(-16.0f, 24.0f);
                 m_NodePosition = m_NodeTargetPosition;
             }
         }
