@@ -81,20 +81,20 @@ namespace RotorGame
 
             for (int i = 0; i < numSegments + 1; ++i)
             {
-                Mass temp = new Mass();
+                Mass mass = new Mass();
                 // Masses are stacked upward from the mine with a small random sideways jitter, so
                 // the chain does not start perfectly straight.
-                temp.Position = Position + new Vector2(Globals.RandFloatRange(-1, 1), -i * segmentLength);
+                mass.Position = Position + new Vector2(Globals.RandFloatRange(-1, 1), -i * segmentLength);
 
-                m_Masses.Add(temp);
+                m_Masses.Add(mass);
             }
             for (int i = 0; i < numSegments; ++i)
             {
-                Spring temp = new Spring((float)segmentLength, (float)segmentLength, (float)segmentLength, 1);
-                temp.StartNode = m_Masses[i];
-                temp.EndNode = m_Masses[i + 1];
+                Spring spring = new Spring(segmentLength, segmentLength, segmentLength, 1);
+                spring.StartNode = m_Masses[i];
+                spring.EndNode = m_Masses[i + 1];
 
-                m_Springs.Add(temp);
+                m_Springs.Add(spring);
             }
             m_Masses[0].IsAnchor = true;
 
@@ -129,8 +129,6 @@ namespace RotorGame
         }
         public override void Update(GameTime gameTime)
         {
-            double t = (double)gameTime.ElapsedGameTime.TotalSeconds;
-
             //if culled, return
             if (!m_SceneManager.Camera.InFrustum(m_Position + m_SpriteParts[0].m_ParallaxOffsetCache, 512))
             {
@@ -153,7 +151,7 @@ namespace RotorGame
             {
                 for (int i = 0; i < m_Masses.Count; ++i)
                 {
-                    m_Masses[i].ApplForce(new Vector2(Globals.RandFloatRange(-2, 2), 0));
+                    m_Masses[i].ApplyForce(new Vector2(Globals.RandFloatRange(-2, 2), 0));
                 }
                 updatedLastTick = true;
             }
@@ -218,10 +216,10 @@ namespace RotorGame
 
             for (int i = 0; i < m_Springs.Count; ++i)
             {
-                Vector2 v = m_Springs[i].EndNode.Position - m_Springs[i].StartNode.Position;
+                Vector2 direction = m_Springs[i].EndNode.Position - m_Springs[i].StartNode.Position;
 
-                v.Normalize();
-                float ang = (float)Math.Atan2(v.Y, v.X);
+                direction.Normalize();
+                float ang = (float)Math.Atan2(direction.Y, direction.X);
 
 
                 // Sprites point down their length, so a quarter turn is subtracted from the atan2

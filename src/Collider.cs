@@ -275,13 +275,12 @@ namespace RotorGame
 
                 #region Fast
 
-                int id = this.ColliderID;
                 // Floor rounds negative coordinates down, so -1 with 100-pixel cells falls in cell
                 // -1, not 0.
-                int xs = (int)System.Math.Floor((float)((m_Center.X - m_Radius) / cellSize));
-                int xe = (int)System.Math.Floor((float)((m_Center.X + m_Radius) / cellSize));
-                int ys = (int)System.Math.Floor((float)((m_Center.Y - m_Radius) / cellSize));
-                int ye = (int)System.Math.Floor((float)((m_Center.Y + m_Radius) / cellSize));
+                int xs = (int)System.Math.Floor((m_Center.X - m_Radius) / cellSize);
+                int xe = (int)System.Math.Floor((m_Center.X + m_Radius) / cellSize);
+                int ys = (int)System.Math.Floor((m_Center.Y - m_Radius) / cellSize);
+                int ye = (int)System.Math.Floor((m_Center.Y + m_Radius) / cellSize);
 
                 for (int x = xs; x <= xe; x++)
                 {
@@ -290,8 +289,8 @@ namespace RotorGame
                         // Row-major cell index: with 100-pixel cells a row holds 360 cells, so
                         // cell (2,3) is 2 + 3*360 = 1082. An x beyond the width spills into the
                         // next row.
-                        int basePosition = (int)(x + (y * (levelWidth / cellSize)));
-                        BroadPhaseAreas.Add(basePosition);
+                        int cellIndex = (int)(x + (y * (levelWidth / cellSize)));
+                        BroadPhaseAreas.Add(cellIndex);
                     }
                 }
 

@@ -170,12 +170,11 @@ namespace RotorGame
         /// </summary>
         public int HandleIntersects(Vector2 p, Camera camera)
         {
-            Vector2 adjusted = p;
-            adjusted = Vector2.Transform(adjusted, Matrix.Invert(camera.ViewMatrix));
+            Vector2 worldPoint = Vector2.Transform(p, Matrix.Invert(camera.ViewMatrix));
 
             for (int i = 0; i < m_NodeList.Count; i++)
             {
-                if (Vector2.Distance(adjusted, Position + m_NodeList[i]) <= 4)
+                if (Vector2.Distance(worldPoint, Position + m_NodeList[i]) <= 4)
                     return i;
             }
 

@@ -43,16 +43,16 @@ namespace RotorGame
             LineCollider col;
             if (NodeChains != null && collisionManager != null)
             {
-                foreach (NodeChain nodeList in NodeChains)
+                foreach (NodeChain chain in NodeChains)
                 {
                     // Each adjacent pair of nodes forms one segment, offset by the chain's
                     // Position. N nodes give N-1 colliders, and a chain with fewer than two nodes
                     // gives none.
-                    for (int i = 0; i < nodeList.NodeList.Count - 1; i++)
+                    for (int i = 0; i < chain.NodeList.Count - 1; i++)
                     {
                         col = new LineCollider();
-                        col.V1 = nodeList.NodeList[i] + nodeList.Position;
-                        col.V2 = nodeList.NodeList[i + 1] + nodeList.Position;
+                        col.V1 = chain.NodeList[i] + chain.Position;
+                        col.V2 = chain.NodeList[i + 1] + chain.Position;
                         col.GroupID = CollisionGroup.TERRAIN;
 
                         // ENEMY is placed in this terrain segment's disregard set.

@@ -31,8 +31,7 @@ namespace RotorGame
             {
                 if (m_DirtyLineVector)
                 {
-                Vector2 v = V2 - V1;
-                m_LineVector = v;
+                m_LineVector = V2 - V1;
                 m_DirtyLineVector = false;
                 }
                 return m_LineVector;
@@ -90,13 +89,12 @@ namespace RotorGame
         /// </summary>
         public override int HandleIntersects(Vector2 p, Camera camera)
         {
-            Vector2 current = p;
-            current = Vector2.Transform(current, Matrix.Invert(camera.ViewMatrix));
-            if (Vector2.Distance(current, V1) <= 4.0f)
+            Vector2 worldPoint = Vector2.Transform(p, Matrix.Invert(camera.ViewMatrix));
+            if (Vector2.Distance(worldPoint, V1) <= 4.0f)
             {
                 return 0;
             }
-            else if (Vector2.Distance(current, V2) <= 4.0f)
+            else if (Vector2.Distance(worldPoint, V2) <= 4.0f)
             {
                 return 1;
             }
@@ -134,7 +132,7 @@ namespace RotorGame
 
             // The cell id is built as row * (36000 / CellSize) + column, so world x above 36000 or
             // negative cells can share ids with other rows.
-            int ScreenWidth = 36000;
+            int worldWidth = 36000;
             float CellSize = CollisionManager.BroadPhaseCellSize;
 
             float x0 = V1.X;
@@ -155,22 +153,22 @@ namespace RotorGame
             // These are fractions along the segment (0 to 1) until the next vertical or horizontal
             // cell border. When the segment is axis-parallel the division by zero gives infinity,
             // so only the other axis advances.
-            float endLeft = ((x0 > x1 ? x0 - cellLeft : cellRight - x0) / Math.Abs(x1 - x0));
+            float tMaxX = ((x0 > x1 ? x0 - cellLeft : cellRight - x0) / Math.Abs(x1 - x0));
 
             float cellUp = CellSize * cellY;
             float cellDown = cellUp + CellSize;
-            float endUp = ((y0 > y1 ? y0 - cellUp : cellDown - y0) / Math.Abs(y1 - y0));
+            float tMaxY = ((y0 > y1 ? y0 - cellUp : cellDown - y0) / Math.Abs(y1 - y0));
 
             float tDeltaX = CellSize / Math.Abs(x1 - x0);
             float tDeltaY = CellSize / Math.Abs(y1 - y0);
             bool done = false;
             do
             {
-                int cellId = (int)(cellX + (cellY * (ScreenWidth / CellSize)));
+                int cellId = (int)(cellX + (cellY * (worldWidth / CellSize)));
                 BroadPhaseAreas.Add(cellId);
                 // Step along whichever axis reaches its next border first. The walk ends once the
                 // axis being stepped reaches the end cell.
-                if (endLeft <= endUp)
+                if (tMaxX <= tMaxY)
                 {
                     if (cellX == lastCellX)
                     {
@@ -178,7 +176,7 @@ namespace RotorGame
                     }
                     else
                     {
-                        endLeft += tDeltaX;
+                        tMaxX += tDeltaX;
                         cellX += stepX;
                     }
                 }
@@ -190,7 +188,7 @@ namespace RotorGame
                     }
                     else
                     {
-                        endUp += tDeltaY;
+                        tMaxY += tDeltaY;
                         cellY += stepY;
                     }
                 }

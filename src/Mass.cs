@@ -48,7 +48,7 @@ namespace RotorGame
         }
 
         //Mass update for verlet integration
-        Vector2 t = new Vector2();
+        Vector2 m_PreStepPosition = new Vector2();
         public void Update(GameTime gameTime)
         {
             //If True Mass wont move (button for example)
@@ -60,13 +60,13 @@ namespace RotorGame
             }
 
             // Holds the pre-step position so that it becomes the previous position after the step.
-            t = m_Position;
+            m_PreStepPosition = m_Position;
 
             //verlet integration scheme
             float delta = (float)gameTime.ElapsedGameTime.TotalSeconds;
             m_Position = m_Position * m_EnergyLoss - m_PrevPosition * (m_EnergyLoss - 1.0f) + m_Forces / m_Mass * delta * delta;
             
-            m_PrevPosition = t;
+            m_PrevPosition = m_PreStepPosition;
 
             //clear the forces for the next step
             m_Forces = Vector2.Zero;
@@ -78,7 +78,7 @@ namespace RotorGame
         }
 
         //Apply Force to the mass
-        public void ApplForce(Vector2 f)
+        public void ApplyForce(Vector2 f)
         {
             m_Forces += f;
         }

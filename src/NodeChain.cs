@@ -92,12 +92,11 @@ namespace RotorGame
         /// </summary>
         public int HandleIntersects(Vector2 p, Camera camera)
         {
-            Vector2 current = p;
-            current = Vector2.Transform(current, Matrix.Invert(camera.ViewMatrix));
+            Vector2 worldPoint = Vector2.Transform(p, Matrix.Invert(camera.ViewMatrix));
             
             for (int i = 0; i < m_NodeList.Count; i++)
             {
-                if (Vector2.Distance(current, this.Position + m_NodeList[i]) <= 4.0f)
+                if (Vector2.Distance(worldPoint, this.Position + m_NodeList[i]) <= 4.0f)
                 {
                     return i;
                 }

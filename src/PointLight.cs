@@ -144,13 +144,12 @@ namespace RotorGame
         // mouse selection test for handles
         public override bool HandleIntersects(Vector2 p)
         {
-            Vector2 point = p;
-            point = Vector2.Transform(point, Matrix.Invert(SceneManager.Camera.ViewMatrix));
+            Vector2 worldPoint = Vector2.Transform(p, Matrix.Invert(SceneManager.Camera.ViewMatrix));
 
             // The pick box is 48 by 64 world units around the light; it is a little larger than
             // the 64-pixel icon drawn at the center.
             Rectangle rec = new Rectangle((int)(m_Position.X - 24), (int)(m_Position.Y - 32), 48, 64);
-            if (rec.Contains((int)point.X, (int)point.Y))
+            if (rec.Contains((int)worldPoint.X, (int)worldPoint.Y))
             {
                 return true;
             }

@@ -90,7 +90,7 @@ namespace RotorGame
         }
 
         private Vector2 normal = new Vector2();
-        private Vector2 F = new Vector2();
+        private Vector2 correction = new Vector2();
 
         public Spring(float restLength, float minLength, float maxLength, float K)
         {
@@ -104,9 +104,8 @@ namespace RotorGame
         {
             // x is the stretch, positive when stretched. normal points from the end node to the
             // start node.
-            float X = Vector2.Distance(m_StartNode.Position, m_EndNode.Position);
-            float x = 0;
-            x = X - RestLength;
+            float length = Vector2.Distance(m_StartNode.Position, m_EndNode.Position);
+            float x = length - RestLength;
 
             normal = m_StartNode.Position - m_EndNode.Position;
             // With the two nodes at the same spot there is no direction, so nothing is moved.
@@ -115,23 +114,23 @@ namespace RotorGame
 
             // Half the stretch goes to each end, so two free masses move x/2 each. Example: length
             // 12, rest 10 gives 1 each.
-            F = normal * 0.5f * x;
+            correction = normal * 0.5f * x;
 
             // When one end is anchored, the other takes the full correction. An anchor is never
             // moved.
             if (m_StartNode.IsAnchor)
             {
                 if (!m_EndNode.IsAnchor)
-                    m_EndNode.Position += F * 2;
+                    m_EndNode.Position += correction * 2;
             }
             else if (m_EndNode.IsAnchor)
             {
-                m_StartNode.Position += F * -2;
+                m_StartNode.Position += correction * -2;
             }
             else
             {
-                m_StartNode.Position += F * -1;
-                m_EndNode.Position += F;
+                m_StartNode.Position += correction * -1;
+                m_EndNode.Position += correction;
             }
         }
 
