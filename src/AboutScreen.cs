@@ -1,4 +1,3 @@
-using System;
 using System.Linq;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Input;
@@ -70,7 +69,6 @@ namespace RotorGame
             {
                 spriteBatch.DrawString(ScreenManager.Font, "Press ESCAPE to return", new Vector2(800, 590), Color.White * TransitionAlpha, 0, Vector2.Zero, 0.5f, SpriteEffects.None, 0);
             }
-            float y = (float)Math.Pow(TransitionPosition, 2);
             spriteBatch.End();
         }
 

@@ -146,8 +146,8 @@ namespace RotorGame
         
         private float CalculateTrajectory(Vector2 start, Vector2 end, float speed, float gravity, bool bUseHighArc)
         {
-            double azimuth = 0;
             double discriminant = 0;
+            double sqrtDiscriminant = 0;
             double miscDenominator = 0;
 
             Vector2 penTarget = end - start;
@@ -162,13 +162,13 @@ namespace RotorGame
             // in screen space, where Y points down.
             float accelerationGravityMPS2 = -gravity / unitSizeMPS;
 
-            azimuth = (System.Math.Pow(fireSpeedMPS, 4) - accelerationGravityMPS2 * (accelerationGravityMPS2 * System.Math.Pow(distanceToTargetM, 2) + 2 * heightTargetM * System.Math.Pow(fireSpeedMPS, 2)));
+            discriminant = (System.Math.Pow(fireSpeedMPS, 4) - accelerationGravityMPS2 * (accelerationGravityMPS2 * System.Math.Pow(distanceToTargetM, 2) + 2 * heightTargetM * System.Math.Pow(fireSpeedMPS, 2)));
             // A negative value means the target cannot be reached at this speed, and the method
             // returns 0.
-            if (azimuth >= 0.0) // prevents the square root of a negative number
+            if (discriminant >= 0.0) // prevents the square root of a negative number
             {
                 // do the math now, since we will need it for both solutions
-                discriminant = System.Math.Sqrt(azimuth);
+                sqrtDiscriminant = System.Math.Sqrt(discriminant);
                 miscDenominator = accelerationGravityMPS2 * distanceToTargetM;
 
                 // This is zero when the target is straight above or below the origin, and the
@@ -176,9 +176,9 @@ namespace RotorGame
                 if (miscDenominator != 0.0)
                 {
                     if (bUseHighArc)
-                        miscDenominator = (System.Math.Pow(fireSpeedMPS, 2) + discriminant) / miscDenominator;
+                        miscDenominator = (System.Math.Pow(fireSpeedMPS, 2) + sqrtDiscriminant) / miscDenominator;
                     else
-                        miscDenominator = (System.Math.Pow(fireSpeedMPS, 2) - discriminant) / miscDenominator;
+                        miscDenominator = (System.Math.Pow(fireSpeedMPS, 2) - sqrtDiscriminant) / miscDenominator;
 
                     miscDenominator = System.Math.Atan(miscDenominator);
 

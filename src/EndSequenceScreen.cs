@@ -78,25 +78,25 @@ namespace RotorGame
             // Hides one part of the ship's sprite for the ending shot.
             playerShip.m_SpriteParts[2].m_Visible = false;
 
-            Clouds testClouds = new Clouds();
+            Clouds clouds = new Clouds();
             // Three cloud bands: one left and one right of the ship's column, and one across the
             // top near the height where the climb stops.
-            testClouds.m_Area = new Rectangle(-364, -1280, 500, 2248);
-            testClouds.Init();
-            testClouds.RelativeToCamera = true;
-            ScreenManager.SceneManager.AddSceneObject(testClouds);
+            clouds.m_Area = new Rectangle(-364, -1280, 500, 2248);
+            clouds.Init();
+            clouds.RelativeToCamera = true;
+            ScreenManager.SceneManager.AddSceneObject(clouds);
 
-            testClouds = new Clouds();
-            testClouds.m_Area = new Rectangle(880, -1280, 500, 2248);
-            testClouds.Init();
-            testClouds.RelativeToCamera = true;
-            ScreenManager.SceneManager.AddSceneObject(testClouds);
+            clouds = new Clouds();
+            clouds.m_Area = new Rectangle(880, -1280, 500, 2248);
+            clouds.Init();
+            clouds.RelativeToCamera = true;
+            ScreenManager.SceneManager.AddSceneObject(clouds);
 
-            testClouds = new Clouds();
-            testClouds.m_Area = new Rectangle(-512, -2300, 2048, 512);
-            testClouds.Init();
-            testClouds.RelativeToCamera = true;
-            ScreenManager.SceneManager.AddSceneObject(testClouds);
+            clouds = new Clouds();
+            clouds.m_Area = new Rectangle(-512, -2300, 2048, 512);
+            clouds.Init();
+            clouds.RelativeToCamera = true;
+            ScreenManager.SceneManager.AddSceneObject(clouds);
 
             ScreenManager.SceneManager.Camera.Zoom = 1.5f;
 

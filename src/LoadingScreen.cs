@@ -30,7 +30,7 @@ namespace RotorGame
         /// <summary>
         /// Static so the static DrawLoadingAnim can reach them. Each Load call replaces them.
         /// </summary>
-        static Texture2D tex;
+        static Texture2D loadingTexture;
         static Texture2D gear;
         GameScreen[] screensToLoad;
 
@@ -73,7 +73,7 @@ namespace RotorGame
             // Added after the exit calls, so it sits on top while the old screens transition off.
             screenManager.AddScreen(loadingScreen, controllingPlayer);
 
-            tex = screenManager.Game.Content.Load<Texture2D>( "Textures/loading" );
+            loadingTexture = screenManager.Game.Content.Load<Texture2D>( "Textures/loading" );
             gear = screenManager.Game.Content.Load<Texture2D>( "Textures/gear_blur" );
         }
 
@@ -138,7 +138,7 @@ namespace RotorGame
 
             m_ScreenManager.SpriteBatch.Draw( gear, new Vector2( 808, 377 ), null, Color.White, 0.0f, new Vector2( 79.5f ), 1.0f, SpriteEffects.None, 0.0f );
             // Origin (280, 95) puts that texture point at the screen centre (640, 360).
-            m_ScreenManager.SpriteBatch.Draw( tex, new Vector2( 640, 360 ), null, Color.White, 0.0f, new Vector2( 280, 95 ), 1.0f, SpriteEffects.None, 0.0f );
+            m_ScreenManager.SpriteBatch.Draw( loadingTexture, new Vector2( 640, 360 ), null, Color.White, 0.0f, new Vector2( 280, 95 ), 1.0f, SpriteEffects.None, 0.0f );
 
             m_ScreenManager.SpriteBatch.End( );
 

@@ -496,9 +496,9 @@ namespace RotorGame
             // screen reports it is done.
             if (Globals.TRIAL)
             {
-                SellScreen ss = new SellScreen();
-                ss.OnExit += OnSellScreenExit;
-                LoadingScreen.Load(ScreenManager, false, ControllingPlayer, ss);
+                SellScreen sellScreen = new SellScreen();
+                sellScreen.OnExit += OnSellScreenExit;
+                LoadingScreen.Load(ScreenManager, false, ControllingPlayer, sellScreen);
             }
             else
             {

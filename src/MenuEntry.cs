@@ -115,61 +115,61 @@ namespace RotorGame
             SpriteFont font = screenManager.Font;
 
             //DRAW ALIGNMENT
-            Vector2 al = new Vector2(0, 0);;
+            Vector2 origin = new Vector2(0, 0);
             // The alignment is used as the draw origin, so it picks which point of the text sits
             // at position. It always uses measured size, never the override values.
             switch (alignment) {
                 case Alignment.TopLeft:
-                    al = new Vector2(0, 0);
+                    origin = new Vector2(0, 0);
                     break;
                 case Alignment.TopCenter:
-                    al = new Vector2((float)GetWidth(screen,false) / 2f, 0);
+                    origin = new Vector2((float)GetWidth(screen,false) / 2f, 0);
                     break;
                 case Alignment.TopRight:
-                    al = new Vector2((float)GetWidth(screen,false), 0);
+                    origin = new Vector2((float)GetWidth(screen,false), 0);
                     break;
                 case Alignment.MiddleLeft:
-                    al = new Vector2(0, (float)GetHeight(screen,false) / 2f);
+                    origin = new Vector2(0, (float)GetHeight(screen,false) / 2f);
                     break;
                 case Alignment.MiddleCenter:
-                    al = new Vector2((float)GetWidth(screen,false) / 2f, (float)GetHeight(screen,false) / 2f);
+                    origin = new Vector2((float)GetWidth(screen,false) / 2f, (float)GetHeight(screen,false) / 2f);
                     break;
                 case Alignment.MiddleRight:
-                    al = new Vector2((float)GetWidth(screen,false), (float)GetHeight(screen,false) / 2f);
+                    origin = new Vector2((float)GetWidth(screen,false), (float)GetHeight(screen,false) / 2f);
                     break;
                 case Alignment.BottomLeft:
-                    al = new Vector2(0, (float)GetHeight(screen,false));
+                    origin = new Vector2(0, (float)GetHeight(screen,false));
                     break;
                 case Alignment.BottomCenter:
-                    al = new Vector2((float)GetWidth(screen,false) / 2f, (float)GetHeight(screen,false));
+                    origin = new Vector2((float)GetWidth(screen,false) / 2f, (float)GetHeight(screen,false));
                     break;
                 case Alignment.BottomRight:
-                    al = new Vector2((float)GetWidth(screen,false), (float)GetHeight(screen,false));
+                    origin = new Vector2((float)GetWidth(screen,false), (float)GetHeight(screen,false));
                     break;
             }
 
             // Draw shadow
             spriteBatch.DrawString(font, text,
                 position + new Vector2(0, 4), new Color(255-Color.R, 255-Color.G, 255-Color.B),
-                0f, al, scale, SpriteEffects.None, 0f);
+                0f, origin, scale, SpriteEffects.None, 0f);
 
             spriteBatch.DrawString(font, text,
-                position, Color, 0f, al, scale, SpriteEffects.None, 0f);
+                position, Color, 0f, origin, scale, SpriteEffects.None, 0f);
         }
 
-        public virtual int GetHeight(GameScreen screen, bool overriddenHeight)
+        public virtual int GetHeight(GameScreen screen, bool useOverride)
         {
             // The override is used only when the caller asks for it and it is nonzero; zero means
             // none.
-            if (overrideHeight != 0 && overriddenHeight)
+            if (overrideHeight != 0 && useOverride)
                 return (int)overrideHeight;
             else
                 return screen.ScreenManager.Font.LineSpacing;
         }
 
-        public virtual int GetWidth(GameScreen screen, bool overriddenWidth)
+        public virtual int GetWidth(GameScreen screen, bool useOverride)
         {
-            if (overrideWidth != 0 && overriddenWidth)
+            if (overrideWidth != 0 && useOverride)
                 return (int)overrideWidth;
             else
                 return (int)screen.ScreenManager.Font.MeasureString(Text).X;

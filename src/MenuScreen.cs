@@ -70,7 +70,7 @@ namespace RotorGame
         public override void HandleInput(GameTime gameTime)
         {
             // Move to the previous menu entry?
-            int tempSelected = selectedEntry;
+            int oldSelectedEntry = selectedEntry;
 
             // In PC mode the selection comes only from mouse hover each frame. Up and down menu
             // input is not read at all.
@@ -79,7 +79,7 @@ namespace RotorGame
                 CheckMouseOnMenuEntries();
                 // The click sounds only when the hover moves onto a different entry, not when the
                 // mouse leaves every entry.
-                if (selectedEntry > -1 && tempSelected != selectedEntry)
+                if (selectedEntry > -1 && oldSelectedEntry != selectedEntry)
                     Audio.PlaySound("click_01", Vector2.Zero);
             }
             else

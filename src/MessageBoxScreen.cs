@@ -16,12 +16,12 @@ namespace RotorGame
     {
         #region Fields
 
+        string message;
+        protected List<MenuEntry> menuEntries = new List<MenuEntry>();
         /// <summary>
         /// Index into menuEntries of the hovered entry: 0 is Yes, 1 is No, -1 is none. Only mouse
         /// hover sets 0 or 1, and the gamepad path resets it to -1.
         /// </summary>
-        string message;
-        protected List<MenuEntry> menuEntries = new List<MenuEntry>();
         int selectedEntry = 0;
         /// <summary>
         /// Lift for the black Yes text above its grey copy, which gives a raised look. The gamepad

@@ -162,8 +162,6 @@ namespace RotorGame
             // Positions are recomputed here as well as in update, so entries follow the transition
             // on the frame they are drawn.
             UpdateMenuEntryLocations();
-            GraphicsDevice graphics = ScreenManager.GraphicsDevice;
-            SpriteFont font = ScreenManager.Font;
 
             spriteBatch.Begin(SpriteSortMode.Deferred, BlendState.AlphaBlend, SamplerState.LinearClamp, DepthStencilState.Default, RasterizerState.CullNone);
             // A 192-alpha black sheet dims the screen below, since this screen is a pop-up.
@@ -181,8 +179,6 @@ namespace RotorGame
 
                 menuEntry.Draw(this, isSelected, gameTime);
             }
-
-            double easingValue = Math.Pow(TransitionPosition, 2);
 
             spriteBatch.End();
         }

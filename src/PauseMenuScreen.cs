@@ -163,7 +163,7 @@ namespace RotorGame
             spriteBatch.Begin();
             // When there is no blurred screenshot, the scene drawn above shows through instead.
             if (RotorGame.m_BlurScreenshot != null)
-                spriteBatch.Draw(RotorGame.m_BlurScreenshot, new Rectangle(0, 0, 1280, 720), Color.White);
+                spriteBatch.Draw(RotorGame.m_BlurScreenshot, Globals.SCREEN_RECT, Color.White);
             spriteBatch.Draw(m_PauseGradient, new Rectangle(0, 0, 1280, 609), Color.White);
 
             spriteBatch.Draw(m_Pause, new Vector2(718, 219), Color.White);

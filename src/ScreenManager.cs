@@ -221,8 +221,6 @@ namespace RotorGame
         /// </summary>
         public void FadeBackBufferToBlack(float alpha)
         {
-            Viewport viewport = GraphicsDevice.Viewport;
-
             SpriteBatch.Begin();
 
             SpriteBatch.Draw(blankTexture, Globals.SCREEN_RECT,

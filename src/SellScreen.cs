@@ -24,7 +24,7 @@ namespace RotorGame
         Texture2D sellText;
 
         Clouds clouds;
-        float sine;
+        float phase;
 
         public delegate void OnExitDelegate( );
         public OnExitDelegate OnExit;
@@ -79,9 +79,9 @@ namespace RotorGame
                 m_Fade = Math.Min( 1.0f, m_Fade );
             }
 
-            sine += (float)gameTime.ElapsedGameTime.TotalSeconds;
+            phase += (float)gameTime.ElapsedGameTime.TotalSeconds;
             // Phase in radians, advanced by elapsed seconds and normalized each frame.
-            sine = Globals.NormalizeAngle( sine );
+            phase = Globals.NormalizeAngle( phase );
 
             clouds.Update( gameTime );
 
@@ -101,7 +101,7 @@ namespace RotorGame
                                      RasterizerState.CullCounterClockwise );
 
             // BackToFront draws layer 1.0 first, so this full-screen sky stays behind the scenes.
-            ScreenManager.SpriteBatch.Draw( ScreenManager.BlankTexture, new Rectangle( 0, 0, 1280, 720 ), null,
+            ScreenManager.SpriteBatch.Draw( ScreenManager.BlankTexture, Globals.SCREEN_RECT, null,
                                      new Color( 54, 138, 187, 255 ), 0.0f, Vector2.Zero, SpriteEffects.None,
                                      1.0f );
 
@@ -109,23 +109,23 @@ namespace RotorGame
 
             // The origin is the bottom centre, so the bottom edge sits at 720 + h(1 - sin). With h
             // = 300 and sin = 0.5 it is at 870, and 150 px show.
-            ScreenManager.SpriteBatch.Draw( sell01, new Vector2( 640, 720 + sell01.Height - (float)Math.Sin( sine ) * sell01.Height ),
+            ScreenManager.SpriteBatch.Draw( sell01, new Vector2( 640, 720 + sell01.Height - (float)Math.Sin( phase ) * sell01.Height ),
                              null, Color.White, 0.0f, new Vector2( 640, sell01.Height ),
-                             1.0f, SpriteEffects.None, 0.4f + ((sine > MathHelper.PiOver2) ? 0.3f : -0.3f) );
+                             1.0f, SpriteEffects.None, 0.4f + ((phase > MathHelper.PiOver2) ? 0.3f : -0.3f) );
 
             // Quarter-turn phase offsets (π/2, π, 3π/2) make the four scenes rise one after
             // another.
-            ScreenManager.SpriteBatch.Draw( sell02, new Vector2( 640, 720 + sell02.Height - (float)Math.Sin( sine + MathHelper.PiOver2 ) * sell02.Height ),
+            ScreenManager.SpriteBatch.Draw( sell02, new Vector2( 640, 720 + sell02.Height - (float)Math.Sin( phase + MathHelper.PiOver2 ) * sell02.Height ),
                                  null, Color.White, 0.0f, new Vector2( 640, sell02.Height ),
-                                 1.0f, SpriteEffects.None, 0.4f + (((sine + MathHelper.PiOver2) > MathHelper.PiOver2) ? 0.3f : -0.3f) );
+                                 1.0f, SpriteEffects.None, 0.4f + (((phase + MathHelper.PiOver2) > MathHelper.PiOver2) ? 0.3f : -0.3f) );
 
-            ScreenManager.SpriteBatch.Draw( sell03, new Vector2( 640, 720 + sell03.Height - (float)Math.Sin( sine + MathHelper.Pi ) * sell03.Height ),
+            ScreenManager.SpriteBatch.Draw( sell03, new Vector2( 640, 720 + sell03.Height - (float)Math.Sin( phase + MathHelper.Pi ) * sell03.Height ),
                              null, Color.White, 0.0f, new Vector2( 640, sell03.Height ),
-                             1.0f, SpriteEffects.None, 0.4f + (((sine + MathHelper.Pi) > MathHelper.PiOver2) ? 0.3f : -0.3f) );
+                             1.0f, SpriteEffects.None, 0.4f + (((phase + MathHelper.Pi) > MathHelper.PiOver2) ? 0.3f : -0.3f) );
 
-            ScreenManager.SpriteBatch.Draw( sell04, new Vector2( 640, 720 + sell04.Height - (float)Math.Sin( sine + 3 * MathHelper.PiOver2 ) * sell04.Height ),
+            ScreenManager.SpriteBatch.Draw( sell04, new Vector2( 640, 720 + sell04.Height - (float)Math.Sin( phase + 3 * MathHelper.PiOver2 ) * sell04.Height ),
                              null, Color.White, 0.0f, new Vector2( 640, sell04.Height ),
-                             1.0f, SpriteEffects.None, 0.4f + (((sine + 3 * MathHelper.PiOver2) > MathHelper.PiOver2) ? 0.3f : -0.3f) );
+                             1.0f, SpriteEffects.None, 0.4f + (((phase + 3 * MathHelper.PiOver2) > MathHelper.PiOver2) ? 0.3f : -0.3f) );
 
             ScreenManager.SpriteBatch.End( );
 
@@ -134,7 +134,7 @@ namespace RotorGame
 
             this.ScreenManager.SpriteBatch.Begin( );
 
-            ScreenManager.SpriteBatch.Draw( RotorGame.BloomComponent.finalTarget, new Rectangle( 0, 0, 1280, 720 ), Color.White );
+            ScreenManager.SpriteBatch.Draw( RotorGame.BloomComponent.finalTarget, Globals.SCREEN_RECT, Color.White );
 
             ScreenManager.SpriteBatch.Draw( sellText, new Vector2( 145, 200 ), null, Color.White, 0.0f, new Vector2( 0 ), 1.0f, SpriteEffects.None, 0.0f );
 

@@ -290,19 +290,19 @@ namespace RotorGame
         // The gray pass is drawn 4 pixels lower and before the white pass, so it shows as a drop
         // shadow. Each letter's phase is 1 radian later than the one before, so the wave runs left
         // to right with an amplitude of 4 pixels.
-        spriteBatch.DrawString(ScreenManager.Font, "P", new Vector2(-totalDist + Globals.SCREEN_WIDTH * 0.5f, Globals.SCREEN_HEIGHT - 256 + (float)Math.Sin((float)(sinetracker)) * amp + 4), Color.Gray);
-        spriteBatch.DrawString(ScreenManager.Font, "r", new Vector2(-(totalDist - dist) + Globals.SCREEN_WIDTH * 0.5f, Globals.SCREEN_HEIGHT - 256 + (float)Math.Sin((float)(sinetracker + freq * 1)) * amp + 4), Color.Gray);
-        spriteBatch.DrawString(ScreenManager.Font, "e", new Vector2(-(totalDist - dist * 2) + Globals.SCREEN_WIDTH * 0.5f, Globals.SCREEN_HEIGHT - 256 + (float)Math.Sin((float)(sinetracker + freq * 2)) * amp + 4), Color.Gray);
-        spriteBatch.DrawString(ScreenManager.Font, "s", new Vector2(-(totalDist - dist * 3) + Globals.SCREEN_WIDTH * 0.5f, Globals.SCREEN_HEIGHT - 256 + (float)Math.Sin((float)(sinetracker + freq * 3)) * amp + 4), Color.Gray);
-        spriteBatch.DrawString(ScreenManager.Font, "s", new Vector2(-(totalDist - dist * 4) + Globals.SCREEN_WIDTH * 0.5f, Globals.SCREEN_HEIGHT - 256 + (float)Math.Sin((float)(sinetracker + freq * 4)) * amp + 4), Color.Gray);
-        spriteBatch.DrawString(ScreenManager.Font, "START", new Vector2(Globals.SCREEN_WIDTH * 0.5f + 18, Globals.SCREEN_HEIGHT - 256 + (float)Math.Sin((float)(sinetracker + freq * 5)) * amp + 4), Color.Gray);
+        spriteBatch.DrawString(ScreenManager.Font, "P", new Vector2(-totalDist + Globals.SCREEN_WIDTH * 0.5f, Globals.SCREEN_HEIGHT - 256 + (float)Math.Sin(sinetracker) * amp + 4), Color.Gray);
+        spriteBatch.DrawString(ScreenManager.Font, "r", new Vector2(-(totalDist - dist) + Globals.SCREEN_WIDTH * 0.5f, Globals.SCREEN_HEIGHT - 256 + (float)Math.Sin(sinetracker + freq * 1) * amp + 4), Color.Gray);
+        spriteBatch.DrawString(ScreenManager.Font, "e", new Vector2(-(totalDist - dist * 2) + Globals.SCREEN_WIDTH * 0.5f, Globals.SCREEN_HEIGHT - 256 + (float)Math.Sin(sinetracker + freq * 2) * amp + 4), Color.Gray);
+        spriteBatch.DrawString(ScreenManager.Font, "s", new Vector2(-(totalDist - dist * 3) + Globals.SCREEN_WIDTH * 0.5f, Globals.SCREEN_HEIGHT - 256 + (float)Math.Sin(sinetracker + freq * 3) * amp + 4), Color.Gray);
+        spriteBatch.DrawString(ScreenManager.Font, "s", new Vector2(-(totalDist - dist * 4) + Globals.SCREEN_WIDTH * 0.5f, Globals.SCREEN_HEIGHT - 256 + (float)Math.Sin(sinetracker + freq * 4) * amp + 4), Color.Gray);
+        spriteBatch.DrawString(ScreenManager.Font, "START", new Vector2(Globals.SCREEN_WIDTH * 0.5f + 18, Globals.SCREEN_HEIGHT - 256 + (float)Math.Sin(sinetracker + freq * 5) * amp + 4), Color.Gray);
 
-        spriteBatch.DrawString(ScreenManager.Font, "P", new Vector2(-totalDist + Globals.SCREEN_WIDTH * 0.5f, Globals.SCREEN_HEIGHT - 256 + (float)Math.Sin((float)(sinetracker)) * amp), Color.White);
-        spriteBatch.DrawString(ScreenManager.Font, "r", new Vector2(-(totalDist - dist) + Globals.SCREEN_WIDTH * 0.5f, Globals.SCREEN_HEIGHT - 256 + (float)Math.Sin((float)(sinetracker + freq * 1)) * amp), Color.White);
-        spriteBatch.DrawString(ScreenManager.Font, "e", new Vector2(-(totalDist - dist * 2) + Globals.SCREEN_WIDTH * 0.5f, Globals.SCREEN_HEIGHT - 256 + (float)Math.Sin((float)(sinetracker + freq * 2)) * amp), Color.White);
-        spriteBatch.DrawString(ScreenManager.Font, "s", new Vector2(-(totalDist - dist * 3) + Globals.SCREEN_WIDTH * 0.5f, Globals.SCREEN_HEIGHT - 256 + (float)Math.Sin((float)(sinetracker + freq * 3)) * amp), Color.White);
-        spriteBatch.DrawString(ScreenManager.Font, "s", new Vector2(-(totalDist - dist * 4) + Globals.SCREEN_WIDTH * 0.5f, Globals.SCREEN_HEIGHT - 256 + (float)Math.Sin((float)(sinetracker + freq * 4)) * amp), Color.White);
-        spriteBatch.DrawString(ScreenManager.Font, "START", new Vector2(Globals.SCREEN_WIDTH * 0.5f + 18, Globals.SCREEN_HEIGHT - 256 + (float)Math.Sin((float)(sinetracker + freq * 5)) * amp), Color.White);
+        spriteBatch.DrawString(ScreenManager.Font, "P", new Vector2(-totalDist + Globals.SCREEN_WIDTH * 0.5f, Globals.SCREEN_HEIGHT - 256 + (float)Math.Sin(sinetracker) * amp), Color.White);
+        spriteBatch.DrawString(ScreenManager.Font, "r", new Vector2(-(totalDist - dist) + Globals.SCREEN_WIDTH * 0.5f, Globals.SCREEN_HEIGHT - 256 + (float)Math.Sin(sinetracker + freq * 1) * amp), Color.White);
+        spriteBatch.DrawString(ScreenManager.Font, "e", new Vector2(-(totalDist - dist * 2) + Globals.SCREEN_WIDTH * 0.5f, Globals.SCREEN_HEIGHT - 256 + (float)Math.Sin(sinetracker + freq * 2) * amp), Color.White);
+        spriteBatch.DrawString(ScreenManager.Font, "s", new Vector2(-(totalDist - dist * 3) + Globals.SCREEN_WIDTH * 0.5f, Globals.SCREEN_HEIGHT - 256 + (float)Math.Sin(sinetracker + freq * 3) * amp), Color.White);
+        spriteBatch.DrawString(ScreenManager.Font, "s", new Vector2(-(totalDist - dist * 4) + Globals.SCREEN_WIDTH * 0.5f, Globals.SCREEN_HEIGHT - 256 + (float)Math.Sin(sinetracker + freq * 4) * amp), Color.White);
+        spriteBatch.DrawString(ScreenManager.Font, "START", new Vector2(Globals.SCREEN_WIDTH * 0.5f + 18, Globals.SCREEN_HEIGHT - 256 + (float)Math.Sin(sinetracker + freq * 5) * amp), Color.White);
         // The origin is half the logo's size, so the logo is centred on (screen centre, 280).
         spriteBatch.Draw(logo, new Vector2(Globals.SCREEN_WIDTH * 0.5f, 280), null, Color.White, 0, new Vector2(logo.Width, logo.Height) * 0.5f, 1, SpriteEffects.None, 0);
       }
