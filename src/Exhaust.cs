@@ -74,13 +74,13 @@ namespace RotorGame
             emitter.SetColor("start", Color.White, Color.White);
             emitter.SetColor("on", Color.White, Color.White);
             emitter.SetColor("off", Color.White, Color.White);
-            emitter.SetMotion("start", (float)Math.PI / -2 + m_Angle, 80, 3f, 0f, (float)Math.PI / 2 +m_Angle, 0f, 1f, 0.1f, false);
-            emitter.SetStartRange("start", 132 * new Vector2((float)Math.Cos((float)Math.PI / -1f + m_Angle), (float)Math.Sin((float)Math.PI / -1f + m_Angle)));
+            emitter.SetMotion("start", -MathHelper.PiOver2 + m_Angle, 80, 3f, 0f, MathHelper.PiOver2 +m_Angle, 0f, 1f, 0.1f, false);
+            emitter.SetStartRange("start", 132 * new Vector2((float)Math.Cos(-MathHelper.Pi + m_Angle), (float)Math.Sin(-MathHelper.Pi + m_Angle)));
             emitter.SetScale("start", 1, 2);
-            emitter.SetMotion("on", (float)Math.PI / -2 + m_Angle, 512, 2f, 0f + m_Angle, 0f, 0f, 1f, 0.1f, false);
+            emitter.SetMotion("on", -MathHelper.PiOver2 + m_Angle, 512, 2f, 0f + m_Angle, 0f, 0f, 1f, 0.1f, false);
             emitter.SetScale("on", 2, 2);
-            emitter.SetStartRange("on", 90 * new Vector2((float)Math.Cos((float)Math.PI / -1f + m_Angle), (float)Math.Sin((float)Math.PI / -1f + m_Angle)));
-            emitter.SetMotion("off", (float)Math.PI / -2, 0 , 2f, 0f, (float)Math.PI, 132, 1f, 0.1f, false);
+            emitter.SetStartRange("on", 90 * new Vector2((float)Math.Cos(-MathHelper.Pi + m_Angle), (float)Math.Sin(-MathHelper.Pi + m_Angle)));
+            emitter.SetMotion("off", -MathHelper.PiOver2, 0 , 2f, 0f, MathHelper.Pi, 132, 1f, 0.1f, false);
             m_SpriteParts.Add(emitter);
 
             SpritePart part = new SpritePart("exhaust", this);
@@ -97,8 +97,6 @@ namespace RotorGame
             // logic still runs off screen while the state timers pause.
             if (!(m_SceneManager.Camera.InFrustum(m_Position + m_SpriteParts[0].m_ParallaxOffsetCache, 512)))
                 return;
-
-            float elapsed = (float)gameTime.ElapsedGameTime.TotalSeconds;
 
             // A state change requested during TickState takes effect at the start of the next
             // update, so each state lasts its time plus one frame.

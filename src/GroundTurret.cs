@@ -65,7 +65,7 @@ namespace RotorGame
 
             // Gun positions relative to its start position as built on the level editor
             m_BarrelSpeed = 0.85f;                      // 1/second
-            m_GunAngle = (float)Math.PI * 5.0f / 4.0f;  // Left is 3*PI/4, with 90 degrees either way being object front and rear
+            m_GunAngle = MathHelper.Pi * 5.0f / 4.0f;  // Left is 3*PI/4, with 90 degrees either way being object front and rear
             m_GunDirection = new Vector2(0, -1);        // Gun starts pointed straight up
 
             m_ReloadTime = 0.75f;                       // 3/4 of a second by default
@@ -82,7 +82,7 @@ namespace RotorGame
             SpriteSheet part = new SpriteSheet("turretBarrel", 25, 36, this);
             part.m_Origin = new Vector2(12.5f, -7);
             part.m_Offset = new Vector2(0, -70);
-            part.m_Angle = (float)Math.PI;
+            part.m_Angle = MathHelper.Pi;
             part.m_LayerAdjust = 0.01f;
             part.m_Scale = new Vector2(1.2f);     
             part.AddAnimation("fire", new int[] { 0, 0, 0, 1, 2, 3, 4 }, 15, OnFinishAnimation.Stop, true);
@@ -107,7 +107,7 @@ namespace RotorGame
             Emitter emit = new Emitter(new string[] { "smoke" }, false, 32, 32, false, this);
             emit.m_Offset = -70 * new Vector2((float)Math.Cos(m_Angle + Math.PI / 2), (float)Math.Sin(m_Angle + Math.PI / 2));
             emit.NewType("smoke", new int[0], false);
-            emit.SetMotion("smoke", (float)Math.PI * 3.0f / 2.0f, 256f, 5f , 0f, 0.1f, 64f, 0f, 0.05f, false);
+            emit.SetMotion("smoke", MathHelper.Pi * 3.0f / 2.0f, 256f, 5f , 0f, 0.1f, 64f, 0f, 0.05f, false);
             emit.SetAlpha("smoke", 1f, 0f);
             emit.SetColor("smoke", Color.White, Color.White);
             emit.SetScale("smoke", 0.75f, 1.75f);
@@ -158,8 +158,8 @@ namespace RotorGame
                     float desiredAngle = Globals.NormalizeAngle(angle);
 
                     // Clamp between 198 and 342 degrees
-                    float minAngle = (float)Math.PI * 1.1f;
-                    float maxAngle = (float)Math.PI * 1.9f;
+                    float minAngle = MathHelper.Pi * 1.1f;
+                    float maxAngle = MathHelper.Pi * 1.9f;
 
                     // Both limits are re-normalized so they are compared in the same range as
                     // desiredAngle; 1.1PI to 1.9PI is 198 to 342 degrees.
@@ -182,8 +182,8 @@ namespace RotorGame
                         m_GunAngle += m_BarrelSpeed * elapsed;
                     }
 
-                    m_GunDirection.X = (float)Math.Cos((double)(m_GunAngle + m_Angle));
-                    m_GunDirection.Y = (float)Math.Sin((double)(m_GunAngle + m_Angle));
+                    m_GunDirection.X = (float)Math.Cos(m_GunAngle + m_Angle);
+                    m_GunDirection.Y = (float)Math.Sin(m_GunAngle + m_Angle);
 
                     // Firing waits only on the reload timer and a 1280 pixel range, not on the
                     // barrel having reached desiredAngle.
@@ -203,15 +203,15 @@ namespace RotorGame
                         gunDir.Normalize();
                         // Atan2(x, -y) measures from straight up; subtracting PI/2 converts it to
                         // the same frame as CalculateTrajectory's angle.
-                        float targetAngle = (float)(Math.Atan2((double)gunDir.X, (double)(-gunDir.Y)) - Math.PI / 2.0f);
+                        float targetAngle = (float)(Math.Atan2(gunDir.X, -gunDir.Y) - Math.PI / 2.0f);
                         targetAngle -= m_Angle;
 
                         // Normalize to the range for the gun
                         float desiredAngle = Globals.NormalizeAngle(targetAngle);
 
                         // Clamp between 198 and 342 degrees
-                        float minAngle = (float)Math.PI * 1.1f;
-                        float maxAngle = (float)Math.PI * 1.9f;
+                        float minAngle = MathHelper.Pi * 1.1f;
+                        float maxAngle = MathHelper.Pi * 1.9f;
                         minAngle = Globals.NormalizeAngle(minAngle);
                         maxAngle = Globals.NormalizeAngle(maxAngle);
 
@@ -228,16 +228,16 @@ namespace RotorGame
                             m_GunAngle += m_BarrelSpeed * elapsed;
                         }
 
-                        m_GunDirection.X = (float)Math.Cos((double)(m_GunAngle + m_Angle));
-                        m_GunDirection.Y = (float)Math.Sin((double)(m_GunAngle + m_Angle));
+                        m_GunDirection.X = (float)Math.Cos(m_GunAngle + m_Angle);
+                        m_GunDirection.Y = (float)Math.Sin(m_GunAngle + m_Angle);
                     }
                 }
 
                 // Set the barrel's angle to be the gun's angle
-                m_SpriteParts[0].m_Angle = m_GunAngle - (float)(Math.PI / 2.0f);
+                m_SpriteParts[0].m_Angle = m_GunAngle - MathHelper.PiOver2;
                 // The muzzle smoke part follows the barrel tip at 38 along the gun, slightly
                 // inside the 42 used for the projectile spawn.
-                m_SpriteParts[1].m_Angle = m_GunAngle - (float)(Math.PI);
+                m_SpriteParts[1].m_Angle = m_GunAngle - MathHelper.Pi;
                 m_SpriteParts[1].m_Offset = (70 * gunOffset) + m_GunDirection * 38;
             }
 
@@ -296,16 +296,16 @@ namespace RotorGame
             float grav = -gravity / div;
 
             // Solver
-            double momentumSquared = Math.Pow(vel,4);       // v^4
-            double xSquared = grav * Math.Pow(diffX, 2);
+            double velToFourth = Math.Pow(vel,4);       // v^4
+            double gravXSquared = grav * Math.Pow(diffX, 2);
 
             // This is the discriminant of the projectile angle formula, v^4 - g(g x^2 + 2 y v^2);
             // if it is negative the target is out of reach at this speed.
-            double result = momentumSquared - grav * (xSquared + 2f * diffY * Math.Pow(vel, 2));
-            if (result < 0d)
+            double discriminant = velToFourth - grav * (gravXSquared + 2f * diffY * Math.Pow(vel, 2));
+            if (discriminant < 0d)
                 return 0f;      // Return the sentinel value for "no angle"
 
-            root = Math.Sqrt(result);
+            root = Math.Sqrt(discriminant);
 
             double divisor = grav * diffX;
 
@@ -327,7 +327,7 @@ namespace RotorGame
             // left of the muzzle.
             angle = Math.Atan(angle);
             if (diffX < 0)
-                angle += (float)Math.PI;
+                angle += MathHelper.Pi;
 
             return (float)angle;
         }
@@ -412,7 +412,7 @@ namespace RotorGame
                 SpriteSheet expl = new SpriteSheet("splode", 128, 128, null);
                 expl.m_Origin = new Vector2(64);
                 expl.m_Offset = new Vector2(Globals.RandFloatRange(-16, 16), Globals.RandFloatRange(-16, 16));
-                expl.m_Angle = Globals.RandFloatRange(0, (float)(Math.PI * 2));
+                expl.m_Angle = Globals.RandFloatRange(0, MathHelper.TwoPi);
                 expl.m_Scale = new Vector2(Globals.RandFloatRange(0.5f, 1.25f));
                 List<int> explosionFrames = new List<int>() { 0, 1, 2, 3, 4, 5, 6, 7, 8, 9, 10 };
                 // Prepending 0 to 14 copies of frame 0 staggers the start of each of the four

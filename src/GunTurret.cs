@@ -21,7 +21,7 @@ namespace RotorGame
         /// </summary>
         protected float m_BarrelSpeed;
         /// <summary>
-        /// Barrel angle relative to the body; Init starts it at 1.5π.
+        /// Barrel angle relative to the body; Init starts it at π.
         /// </summary>
         protected float m_GunAngle;
         protected Vector2 m_GunDirection;
@@ -45,7 +45,7 @@ namespace RotorGame
         /// <summary>
         /// Reused each frame for the body's up axis, so Update allocates no vector.
         /// </summary>
-        private Vector2 v;
+        private Vector2 m_UpAxis;
 
         #endregion
 
@@ -86,7 +86,7 @@ namespace RotorGame
             m_BarrelSpeed = 1.25f;
             // Only changed by stepping toward the aim in Update, so the first shots follow this
             // starting angle.
-            m_GunAngle = (float)Math.PI;
+            m_GunAngle = MathHelper.Pi;
             m_GunDirection = new Vector2(0, -1);
             m_ReloadTime = 0.5f;
             m_ReloadTimer = 0;
@@ -107,7 +107,7 @@ namespace RotorGame
             // Puts the barrel 115 units up the body's axis, rotated with m_Angle.
             gunBarrel.m_Offset = -115 * new Vector2((float)Math.Cos(m_Angle + Math.PI * 0.5f), (float)Math.Sin(m_Angle + Math.PI * 0.5f));
             gunBarrel.m_DynamicAngle = false;
-            gunBarrel.m_Angle = (float)Math.PI;
+            gunBarrel.m_Angle = MathHelper.Pi;
             gunBarrel.m_LayerAdjust = 0.01f;
             gunBarrel.AddAnimation("fire", new int[]{
                 0,1,2,3,4
@@ -138,8 +138,7 @@ namespace RotorGame
             Emitter e = new Emitter(new string[]{"smoke"}, false, 32, 32, false, this);
             e.m_Offset = -115 * new Vector2((float)Math.Cos(m_Angle + Math.PI * 0.5f), (float)Math.Sin(m_Angle + Math.PI * 0.5f));
             e.NewType("smoke", new int[0], false);
-            // 4.71238898038469 is 1.5π, the same angle family as the barrel's starting angle.
-            e.SetMotion("smoke", 4.71238898038469f, 128f, 3, 0f, 0.1f, 32f, 0f, 0.05f, false);
+            e.SetMotion("smoke", MathHelper.Pi * 1.5f, 128f, 3, 0f, 0.1f, 32f, 0f, 0.05f, false);
             e.SetAlpha("smoke", 1f, 0f);
             e.SetColor("smoke", Color.White, Color.White);
             e.SetScale("smoke", 0.5f, 1.5f);
@@ -179,12 +178,12 @@ namespace RotorGame
                     }
                 }
 
-                v.X = (float)Math.Cos(MathHelper.PiOver2 * 3f + m_Angle);
-                v.Y = (float)Math.Sin(MathHelper.PiOver2 * 3f + m_Angle);
+                m_UpAxis.X = (float)Math.Cos(MathHelper.PiOver2 * 3f + m_Angle);
+                m_UpAxis.Y = (float)Math.Sin(MathHelper.PiOver2 * 3f + m_Angle);
 
                 // Aim is measured from the barrel pivot 115 units up the body, not from the base
                 // position.
-                Vector2 diff = Target - (m_Position + v * 115f);
+                Vector2 diff = Target - (m_Position + m_UpAxis * 115f);
 
                 // A target exactly on the pivot gives no direction, so aiming is skipped that
                 // frame.
@@ -193,35 +192,35 @@ namespace RotorGame
                     diff.Normalize();
                     // Subtracting π/2 and the body angle puts the aim in the same frame as
                     // m_GunAngle.
-                    float dist = (float)Math.Atan2(diff.Y, diff.X) - (float)Math.PI * 0.5f;
-                    dist -= m_Angle;
+                    float aimAngle = (float)Math.Atan2(diff.Y, diff.X) - MathHelper.PiOver2;
+                    aimAngle -= m_Angle;
 
-                    dist = Globals.NormalizeAngle(dist);
+                    aimAngle = Globals.NormalizeAngle(aimAngle);
 
                     // Allowed arc is 0.6π to 1.4π relative to the body, about 72° either side of
                     // π.
-                    float less = (float)Math.PI * 0.6f;
-                    float more = (float)Math.PI * 1.4f;
+                    float minAngle = MathHelper.Pi * 0.6f;
+                    float maxAngle = MathHelper.Pi * 1.4f;
 
-                    less = Globals.NormalizeAngle(less);
-                    more = Globals.NormalizeAngle(more);
+                    minAngle = Globals.NormalizeAngle(minAngle);
+                    maxAngle = Globals.NormalizeAngle(maxAngle);
 
                     m_OutOfRange = true;
 
-                    if (dist > less && dist < more)
+                    if (aimAngle > minAngle && aimAngle < maxAngle)
                     {
                         m_OutOfRange = false;
                     }
 
                     // Out-of-arc aims are clamped to the nearest arc edge, so the barrel rests at
                     // the limit instead of turning past it.
-                    dist = (float)Math.Min(dist, more);
-                    dist = (float)Math.Max(dist, less);
+                    aimAngle = Math.Min(aimAngle, maxAngle);
+                    aimAngle = Math.Max(aimAngle, minAngle);
 
 
                     // Steps a fixed amount each frame with no snapping, so at rest the barrel
                     // dithers around the aim by up to m_BarrelSpeed × elapsed.
-                    if (dist < m_GunAngle)
+                    if (aimAngle < m_GunAngle)
                     {
                         m_GunAngle -= m_BarrelSpeed * elapsed;
                     }
@@ -237,9 +236,9 @@ namespace RotorGame
                 }
 
                 m_SpriteParts[0].m_Angle = m_GunAngle;
-                m_SpriteParts[1].m_Angle = m_GunAngle - (float)Math.PI * 0.5f;
+                m_SpriteParts[1].m_Angle = m_GunAngle - MathHelper.PiOver2;
                 // Keeps the muzzle smoke 24 units out along the barrel from the pivot.
-                m_SpriteParts[1].m_Offset = 115 * v + m_GunDirection * 24;
+                m_SpriteParts[1].m_Offset = 115 * m_UpAxis + m_GunDirection * 24;
             }
             else
             {
@@ -279,7 +278,7 @@ namespace RotorGame
             Projectile p = new Projectile(ProjectileType.Bullet, m_GunDirection * m_FireSpeed + m_Velocity,false,true);
             p.Init();
 
-            Vector2 UpAxis = new Vector2((float)Math.Cos(1.5f * (float)Math.PI + m_Angle), (float)Math.Sin(1.5f * (float)Math.PI + m_Angle));
+            Vector2 UpAxis = new Vector2((float)Math.Cos(1.5f * MathHelper.Pi + m_Angle), (float)Math.Sin(1.5f * MathHelper.Pi + m_Angle));
 
             // Spawns 16 units along the barrel from the pivot, at the muzzle rather than inside
             // the collider.
@@ -320,7 +319,7 @@ namespace RotorGame
             base.UpdateColliderPositions();
             // Up axis here is at +π/2 and subtracted, giving the same point as Fire's −π/2 axis
             // added.
-            Vector2 UpAxis = new Vector2((float)Math.Cos(0.5f * (float)Math.PI + m_Angle), (float)Math.Sin(0.5f * (float)Math.PI + m_Angle));
+            Vector2 UpAxis = new Vector2((float)Math.Cos(MathHelper.PiOver2 + m_Angle), (float)Math.Sin(MathHelper.PiOver2 + m_Angle));
             (m_Colliders[0] as CircleCollider).Center = Position - 115f * UpAxis;
         }
 
@@ -345,14 +344,14 @@ namespace RotorGame
             // Fully transparent tint hides the barrel once destroyed.
             m_SpriteParts[0].m_Tint = new Color(0, 0, 0, 0);
 
-            Vector2 UpAxis = new Vector2((float)Math.Cos(0.5f * (float)Math.PI + m_Angle), (float)Math.Sin(0.5f * (float)Math.PI + m_Angle));
+            Vector2 UpAxis = new Vector2((float)Math.Cos(MathHelper.PiOver2 + m_Angle), (float)Math.Sin(MathHelper.PiOver2 + m_Angle));
 
             for (int i = 0; i < 4; i++)
             {
                 SpriteSheet sheet = new SpriteSheet("splode", 128, 128, null);
                 sheet.m_Origin = new Vector2(64);
                 sheet.m_Offset = new Vector2(Globals.RandFloatRange(-16,16), Globals.RandFloatRange(-16,16));
-                sheet.m_Angle = Globals.RandFloatRange(0, (float)Math.PI * 2f);
+                sheet.m_Angle = Globals.RandFloatRange(0, MathHelper.TwoPi);
                 sheet.m_Scale = new Vector2(Globals.RandFloatRange(0.5f, 1.25f));
                     
                 List<int> frames = new List<int>();
@@ -378,13 +377,13 @@ namespace RotorGame
                 sheet.AddAnimation("explode", frames.ToArray(), 24, OnFinishAnimation.Stop, true);
 
                 PointLight light = new PointLight();
-                light.Position = Position + UpAxis * ((float)-64);
+                light.Position = Position + UpAxis * -64f;
                 // Light reach grows with the blast's random scale.
                 light.Radius = 120 * sheet.m_Scale.Length();
                 light.Color = Color.Yellow;
                 light.Brightness = 0.6f;
 
-                Explosion e = new Explosion(Position + UpAxis * ((float)-64), light, sheet,m_SceneManager,null,0);
+                Explosion e = new Explosion(Position + UpAxis * -64f, light, sheet,m_SceneManager,null,0);
                 m_SceneManager.m_Explosions.Add(e);
                 e.Trigger();
             }

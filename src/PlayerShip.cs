@@ -44,7 +44,7 @@ namespace RotorGame
         public PlayerShip(PlayerIndex player) : base(player)
         {
             m_GunDirection = new Vector2(0, 1);
-            m_GunAngle = (float)Math.PI / 2;
+            m_GunAngle = MathHelper.PiOver2;
         }
 
         public override bool Init()
@@ -229,13 +229,13 @@ namespace RotorGame
                 // Angle of the aim relative to straight down in ship space, clamped to plus or
                 // minus 72 degrees (about 1.257 rad) so the gun cannot turn past its arc.
                 float crossOffset = (float)Math.Atan2(-thumb.X, -thumb.Y);
-                float maxOffset = 72f / 360 * 2 * (float)Math.PI;
+                float maxOffset = 72f / 360 * 2 * MathHelper.Pi;
                 crossOffset = Math.Max(crossOffset, -maxOffset);
                 crossOffset = Math.Min(crossOffset, maxOffset);
                 // The world gun direction adds the ship angle and a quarter turn, so an offset of
                 // 0 points along +Y when the ship is unrotated.
-                m_GunDirection.X = (float)Math.Cos(crossOffset + m_Angle + (float)Math.PI / 2);
-                m_GunDirection.Y = (float)Math.Sin(crossOffset + m_Angle + (float)Math.PI / 2);
+                m_GunDirection.X = (float)Math.Cos(crossOffset + m_Angle + MathHelper.PiOver2);
+                m_GunDirection.Y = (float)Math.Sin(crossOffset + m_Angle + MathHelper.PiOver2);
                 m_GunAngle = crossOffset;
             }
 

@@ -37,13 +37,13 @@ namespace RotorGame
         bool m_Alive;
 
         /// <summary>
-        /// v sets both velocity and direction; a zero v gives a NaN direction after Normalize.
+        /// velocity sets both m_Velocity and m_Direction; a zero one gives a NaN direction after Normalize.
         /// </summary>
-        public Projectile(ProjectileType type, Vector2 v, bool gravity, bool enemy)
+        public Projectile(ProjectileType type, Vector2 velocity, bool gravity, bool enemy)
             : base()
         {
-            this.m_Velocity = v;
-            this.m_Direction = v;
+            this.m_Velocity = velocity;
+            this.m_Direction = velocity;
             this.m_Direction.Normalize();
             this.m_Gravity = gravity;
             this.m_Damage = 1.0f;
@@ -175,7 +175,7 @@ namespace RotorGame
             if (emitterPoolIterator >= emitterPoolCount)
                 emitterPoolIterator = 0;
 
-            emitterPool[particleIterator].SetMotion("dirt", angle, 256f, 1f, 0f, (float)Math.PI * 0.5f, 64f, 0.0f, 0f, true);
+            emitterPool[particleIterator].SetMotion("dirt", angle, 256f, 1f, 0f, MathHelper.PiOver2, 64f, 0.0f, 0f, true);
             m_SpriteParts.Add(emitterPool[particleIterator]);
             emitterPool[particleIterator].m_Parent = this;
 
@@ -212,7 +212,7 @@ namespace RotorGame
                         SpriteSheet sheetExp = new SpriteSheet("explosion", 128, 128, null);
                         sheetExp.m_Origin = new Vector2(64f);
                         sheetExp.m_Offset = new Vector2(0f);
-                        sheetExp.m_Angle = angle + (float)Math.PI;
+                        sheetExp.m_Angle = angle + MathHelper.Pi;
                         sheetExp.m_Scale = new Vector2(0.75f);
                         sheetExp.AddAnimation("explode", new int[] { 0, 1, 2, 3, 4, 5, 6, 7, 8, 9, 10 }, 24, OnFinishAnimation.Stop, true);
                         PointLight light = new PointLight();
@@ -232,7 +232,7 @@ namespace RotorGame
                         SpriteSheet sheetExp = new SpriteSheet("splode", 128, 128, null);
                         sheetExp.m_Origin = new Vector2(64f);
                         sheetExp.m_Offset = new Vector2(0f);
-                        sheetExp.m_Angle = Globals.RandFloatRange(0f, (float)Math.PI * 2f);
+                        sheetExp.m_Angle = Globals.RandFloatRange(0f, MathHelper.TwoPi);
                         sheetExp.m_Scale = new Vector2(Globals.RandFloatRange(0.15f, 0.55f));
                         sheetExp.AddAnimation("explode", new int[] { 0, 1, 2, 3, 4, 5, 6, 7, 8, 9, 10 }, 24, OnFinishAnimation.Stop, true);
 
@@ -265,7 +265,7 @@ namespace RotorGame
                         SpriteSheet sheetExp = new SpriteSheet("explosion", 128, 128, null);
                         sheetExp.m_Origin = new Vector2(64f);
                         sheetExp.m_Offset = new Vector2(0f);
-                        sheetExp.m_Angle = angle + (float)Math.PI;
+                        sheetExp.m_Angle = angle + MathHelper.Pi;
                         // No scale is set here, so the light radius uses the sprite's own m_Scale.
                         sheetExp.AddAnimation("explode", new int[] { 0, 1, 2, 3, 4, 5, 6, 7, 8, 9, 10 }, 24, OnFinishAnimation.Stop, true);
                         PointLight light = new PointLight();
@@ -283,7 +283,7 @@ namespace RotorGame
                         SpriteSheet sheetExp = new SpriteSheet("splode", 128, 128, null);
                         sheetExp.m_Origin = new Vector2(64f);
                         sheetExp.m_Offset = new Vector2(0f);
-                        sheetExp.m_Angle = Globals.RandFloatRange(0f, (float)Math.PI * 2f);
+                        sheetExp.m_Angle = Globals.RandFloatRange(0f, MathHelper.TwoPi);
                         sheetExp.m_Scale = new Vector2(Globals.RandFloatRange(0.45f, 0.85f));
                         sheetExp.AddAnimation("explode", new int[] { 0, 1, 2, 3, 4, 5, 6, 7, 8, 9, 10 }, 24, OnFinishAnimation.Stop, true);
 
@@ -316,7 +316,7 @@ namespace RotorGame
                 {
                     Emitter emitter = new Emitter(new string[] { "particle" }, false, 16, 16, false, this);
                     emitter.NewType("dirt", new int[] { }, false);
-                    emitter.SetMotion("dirt", 0f, 256f, 1f, 0f, (float)Math.PI * 0.5f, 64f, 0.0f, 0f, true);
+                    emitter.SetMotion("dirt", 0f, 256f, 1f, 0f, MathHelper.PiOver2, 64f, 0.0f, 0f, true);
                     emitter.SetAlpha("dirt", 1f, 0f);
                     emitter.SetGravity("dirt", new Vector2(0f, 300f * 0.05f));
                     emitter.RemoveWhenFinished = true;
@@ -332,18 +332,18 @@ namespace RotorGame
 
                 for (int i = 0; i < decalPoolCount; ++i)
                 {
-                    TimeoutDecal emitter = new TimeoutDecal("scorch", 5f, true, false);
+                    TimeoutDecal decal = new TimeoutDecal("scorch", 5f, true, false);
                     // Reads the first collider, so Init must run before the first Load that fills
                     // the pools.
-                    emitter.Position = this.Position + m_Colliders[0].LastCollisionNormal * 24f;
-                    emitter.Angle = 0;
-                    emitter.NoParallax = true;
-                    emitter.Layer = -0.5f;
-                    emitter.Init();
+                    decal.Position = this.Position + m_Colliders[0].LastCollisionNormal * 24f;
+                    decal.Angle = 0;
+                    decal.NoParallax = true;
+                    decal.Layer = -0.5f;
+                    decal.Init();
 
-                    emitter.Load(SceneManager.Content);
+                    decal.Load(SceneManager.Content);
 
-                    decalPool.Add(emitter);
+                    decalPool.Add(decal);
                 }
             }
         }

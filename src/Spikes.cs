@@ -114,7 +114,7 @@ namespace RotorGame
             {
                 // One wave cycle takes 2PI/7, about 0.9 s, followed by a 1 s pause at rest.
                 sineCounter += elapsed * 7;
-                if (sineCounter > (float)Math.PI * 2)
+                if (sineCounter > MathHelper.TwoPi)
                 {
                     sineTimer = 1;
                     sineCounter = 0;
@@ -172,19 +172,19 @@ namespace RotorGame
 
             // Each collider runs from the spike's base along the body's up axis. Its length of 56
             // is shortened by the spike's current Y offset.
-            Vector2 gunOffset = new Vector2((float)Math.Cos((Math.PI / 2.0f + m_Angle)), (float)Math.Sin((Math.PI / 2.0f + m_Angle)));
+            Vector2 downVec = new Vector2((float)Math.Cos((Math.PI / 2.0f + m_Angle)), (float)Math.Sin((Math.PI / 2.0f + m_Angle)));
             Vector2 rightVec = new Vector2((float)Math.Cos(0 + m_Angle), (float)Math.Sin(0 + m_Angle));
             (m_Colliders[0] as LineCollider).V1 = Position + rightVec * m_SpriteParts[0].m_Offset.X;
-            (m_Colliders[0] as LineCollider).V2 = Position + (rightVec * m_SpriteParts[0].m_Offset.X) + (gunOffset * (-56 + m_SpriteParts[0].m_Offset.Y));
+            (m_Colliders[0] as LineCollider).V2 = Position + (rightVec * m_SpriteParts[0].m_Offset.X) + (downVec * (-56 + m_SpriteParts[0].m_Offset.Y));
 
             (m_Colliders[1] as LineCollider).V1 = Position + rightVec * m_SpriteParts[1].m_Offset.X;
-            (m_Colliders[1] as LineCollider).V2 = Position + (rightVec * m_SpriteParts[1].m_Offset.X) + (gunOffset * (-56 + m_SpriteParts[1].m_Offset.Y));
+            (m_Colliders[1] as LineCollider).V2 = Position + (rightVec * m_SpriteParts[1].m_Offset.X) + (downVec * (-56 + m_SpriteParts[1].m_Offset.Y));
 
             (m_Colliders[2] as LineCollider).V1 = Position + rightVec * m_SpriteParts[2].m_Offset.X;
-            (m_Colliders[2] as LineCollider).V2 = Position + (rightVec * m_SpriteParts[2].m_Offset.X) + (gunOffset * (-56 + m_SpriteParts[2].m_Offset.Y));
+            (m_Colliders[2] as LineCollider).V2 = Position + (rightVec * m_SpriteParts[2].m_Offset.X) + (downVec * (-56 + m_SpriteParts[2].m_Offset.Y));
 
             (m_Colliders[3] as LineCollider).V1 = Position + rightVec * m_SpriteParts[3].m_Offset.X;
-            (m_Colliders[3] as LineCollider).V2 = Position + (rightVec * m_SpriteParts[3].m_Offset.X) + (gunOffset * (-56 + m_SpriteParts[3].m_Offset.Y));
+            (m_Colliders[3] as LineCollider).V2 = Position + (rightVec * m_SpriteParts[3].m_Offset.X) + (downVec * (-56 + m_SpriteParts[3].m_Offset.Y));
         }
     }
 }
