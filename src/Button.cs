@@ -98,9 +98,6 @@ namespace RotorGame
         {
             base.Update(gameTime);
 
-            // Calculate time between frames
-            float deltaTime = (float)gameTime.ElapsedGameTime.TotalSeconds;
-
             // Only the transitional states animate; On and Off leave the offset where it is.
             switch (m_CurrentState)
             {

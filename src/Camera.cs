@@ -258,17 +258,17 @@ namespace RotorGame
             m_TargetZoom = amount;
         }
 
-        public void SetTarget(Vector2 v)
+        public void SetTarget(Vector2 target)
         {
             // Stored negated and offset by half the screen, the same convention as Position in
             // SetPosition.
-            m_TargetPosition = v * -1.0f - (m_ScreenDimensions * 0.5f);
+            m_TargetPosition = target * -1.0f - (m_ScreenDimensions * 0.5f);
         }
 
-        public void SetPosition(Vector2 v)
+        public void SetPosition(Vector2 position)
         {
-            m_Position = v * -1.0f;
-            m_TargetPosition = (v * -1.0f) - new Vector2(m_ScreenWidth, m_ScreenHeight)  * 0.5f;
+            m_Position = position * -1.0f;
+            m_TargetPosition = (position * -1.0f) - new Vector2(m_ScreenWidth, m_ScreenHeight)  * 0.5f;
             m_Velocity = Vector2.Zero;
         }
 

@@ -227,8 +227,6 @@ namespace RotorGame
                 m_SceneManager.AddShadowCaster(m_ShadowCasters[1]);
             }
 
-            float dt = (float)gameTime.ElapsedGameTime.TotalSeconds;
-
             // A requested change takes effect at the start of the next update. The old state's
             // exit runs before the new state's entry, so the end pose is snapped before the next
             // timer and sound start.

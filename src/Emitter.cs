@@ -353,22 +353,22 @@ namespace RotorGame
         {
             // An unknown name emits with a default ParticleType. Its zero duration makes the
             // velocity infinite or NaN.
-            ParticleType building = new ParticleType(); // this just makes the compiler happy
+            ParticleType type = new ParticleType(); // this just makes the compiler happy
 
             for (int i = 0; i < m_ParticleTypes.Count; ++i)
             {
                 if (m_ParticleTypes[i].name == name)
                 {
-                    building = m_ParticleTypes[i];
+                    type = m_ParticleTypes[i];
                     break;
                 }
             }
 
             Particle p      = new Particle();
-            p.controller    = building;
+            p.controller    = type;
             // Start position is the parent position plus the offset, jittered up to startRange on
             // each axis.
-            p.position      = m_Parent.Position + m_Offset + new Vector2(Globals.RandFloatRange(-1, 1) * building.startRange.X, Globals.RandFloatRange(-1, 1) * building.startRange.Y);
+            p.position      = m_Parent.Position + m_Offset + new Vector2(Globals.RandFloatRange(-1, 1) * type.startRange.X, Globals.RandFloatRange(-1, 1) * type.startRange.Y);
             p.emitY         = (int)(m_Parent.Position.Y + m_Offset.Y);
 
             if (m_Sequential)
@@ -383,32 +383,32 @@ namespace RotorGame
             else
             {
                 // An upper bound of Count appears to give an index in 0..Count-1, taking the range
-                // as end-exclusive like line 238.
+                // as end-exclusive.
                 p.texture   = Globals.RandIntRange(0, m_ParticleTextures.Count);
             }
 
-            p.angularVelocity   = building.angularVelocity + Globals.RandFloatRange(-1, 1) * building.angularVelocityRange;
+            p.angularVelocity   = type.angularVelocity + Globals.RandFloatRange(-1, 1) * type.angularVelocityRange;
             p.timer             = 0;
-            p.duration          = building.duration + Globals.RandFloatRange(-1, 1) * building.durationRange;
+            p.duration          = type.duration + Globals.RandFloatRange(-1, 1) * type.durationRange;
 
-            Vector2 add = building.addVelocity;
+            Vector2 add = type.addVelocity;
             float addLength = add.Length();
             if (addLength != 0)
             {
                 add /= addLength;
             }
 
-            float dist  = building.distance + Globals.RandFloatRange(-1, 1) * building.distanceRange;
+            float dist  = type.distance + Globals.RandFloatRange(-1, 1) * type.distanceRange;
             // Speed is set so the particle covers dist over its lifetime, plus the length of
             // addVelocity. Example: 200 px over 2 s plus an add of 50 gives 150. The direction is
             // the angle blended with the add direction.
             float len   = dist / p.duration + addLength;
-            float angle = building.angle + Globals.RandFloatRange(-1, 1) * building.angleRange;
+            float angle = type.angle + Globals.RandFloatRange(-1, 1) * type.angleRange;
             Vector2 n = new Vector2((float)Math.Cos(angle), (float)Math.Sin(angle)) + add;
             n.Normalize();
             p.velocity  = n * len;
 
-            p.scale      = building.startScale;
+            p.scale      = type.startScale;
 
             m_Particles.Add(p);
             ++Particle.instanceCounter;
@@ -420,7 +420,7 @@ namespace RotorGame
                 for (int i = 1; i < 4; ++i)
                 {
                     Particle tp     = new Particle();
-                    tp.controller   = building;
+                    tp.controller   = type;
                     // Trail copies start where the head particle starts.
                     tp.position     = p.position;
                     tp.emitY        = p.emitY;
@@ -430,7 +430,7 @@ namespace RotorGame
                     tp.velocity     = p.velocity;
                     tp.scale        = 1 - (float)i / 4;
                     tp.trailScale   = tp.scale;
-                    tp.delay        = (float)0.065f*i;
+                    tp.delay        = 0.065f*i;
 
                     m_Particles.Add(tp);
                     ++Particle.instanceCounter;
@@ -438,7 +438,7 @@ namespace RotorGame
             }
         }
 
-        public void AddVelocity(string name, Vector2 d)
+        public void AddVelocity(string name, Vector2 velocity)
         {
             int index = -1;
             for (int i = 0; i < m_ParticleTypes.Count; ++i)
@@ -451,7 +451,7 @@ namespace RotorGame
             }
 
             // Like the setters below, an unknown name leaves index at -1 and the indexer throws.
-            m_ParticleTypes[index].addVelocity = d;
+            m_ParticleTypes[index].addVelocity = velocity;
         }
 
         public void SetAlpha(string name, float start, float finish)
@@ -532,7 +532,7 @@ namespace RotorGame
             m_ParticleTypes[index].endScale = endScale;
         }
 
-        public void SetAvoidPoint(string name, Vector2 p)
+        public void SetAvoidPoint(string name, Vector2 point)
         {
             int index = -1;
             for (int i = 0; i < m_ParticleTypes.Count; ++i)
@@ -544,7 +544,7 @@ namespace RotorGame
                 }
             }
 
-            m_ParticleTypes[index].avoidPoint = p;
+            m_ParticleTypes[index].avoidPoint = point;
         }
 
         public void SetMotion(string name, float angle, float distance, float duration, float angularVelocity, float angleRange, float distanceRange, float durationRange, float angularVelocityRange, bool rotateOnVelocity)

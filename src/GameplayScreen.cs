@@ -246,9 +246,9 @@ namespace RotorGame
                     playerShip.UnderPlayerControl = false;
                     sellScreenTriggered = true;
                     TransitionOffTime = new TimeSpan(0, 0, 0, 3, 0);
-                    SellScreen pauseMenu = new SellScreen();
-                    pauseMenu.OnExit += new SellScreen.OnExitDelegate(OnSellScreenExit);
-                    LoadingScreen.Load(this.ScreenManager, false, ControllingPlayer, new GameScreen[] { pauseMenu });
+                    SellScreen sellScreen = new SellScreen();
+                    sellScreen.OnExit += new SellScreen.OnExitDelegate(OnSellScreenExit);
+                    LoadingScreen.Load(this.ScreenManager, false, ControllingPlayer, new GameScreen[] { sellScreen });
                 }
                 playerShip.Acceleration += new Vector2(700.0f, 300.0f);
             }
@@ -327,12 +327,12 @@ namespace RotorGame
                 }
             }
 
-            float value = InputHandler.WheelDelta();
-            if (value != 0)
+            float wheelDelta = InputHandler.WheelDelta();
+            if (wheelDelta != 0)
             {
                 // Zoom changes by 0.001 per wheel unit. For example, one standard notch of 120
                 // adds 0.12.
-                this.ScreenManager.SceneManager.Camera.SetZoom(this.ScreenManager.SceneManager.Camera.Zoom * 1.0f + value * 0.001f);
+                this.ScreenManager.SceneManager.Camera.SetZoom(this.ScreenManager.SceneManager.Camera.Zoom * 1.0f + wheelDelta * 0.001f);
             }
 
             CheckHeightLimits();
@@ -437,7 +437,7 @@ namespace RotorGame
                 Vector2 center = playerShip.Position;
                 // The angle grows at 2/pi radians per second, so the ring turns about 5.1 radians,
                 // a little less than one full turn, over the eight-second sequence.
-                float a = endGameTimer / (float)(Math.PI / 2.0);
+                float a = endGameTimer / MathHelper.PiOver2;
                 float t = 1.0f - (endGameTimer / endGameTime);
 
                 // Four bursts per wave sit at the player plus or minus (cos a * 640 * t, sin a *
@@ -451,7 +451,7 @@ namespace RotorGame
                 // together.
                 splode.m_Origin = new Vector2(64.0f);
                 splode.m_Offset = new Vector2(0.0f);
-                splode.m_Angle = Globals.RandFloatRange(0.0f, 2.0f * (float)Math.PI);
+                splode.m_Angle = Globals.RandFloatRange(0.0f, MathHelper.TwoPi);
                 // Scale grows from 1 toward 1 + 2.25 as the timer nears eight seconds. The light
                 // radius is 70 times the scale vector's length, so a scale of 2 gives about 70 *
                 // 2.83 = 198.
@@ -471,7 +471,7 @@ namespace RotorGame
                 splode = new SpriteSheet("splode", 128, 128, null);
                 splode.m_Origin = new Vector2(64.0f);
                 splode.m_Offset = new Vector2(0.0f);
-                splode.m_Angle = Globals.RandFloatRange(0.0f, 2.0f * (float)Math.PI);
+                splode.m_Angle = Globals.RandFloatRange(0.0f, MathHelper.TwoPi);
                 splode.m_Scale = new Vector2(1.0f + ((endGameTimer / 8.0f) * Globals.RandFloatRange(1.25f, 2.25f)));
                 splode.AddAnimation("explode", new int[] { 0, 1, 2, 3, 4, 5, 6, 7, 8, 9, 10 }, 24, OnFinishAnimation.Stop, true);
                 pointLight = new PointLight();
@@ -488,7 +488,7 @@ namespace RotorGame
                 splode = new SpriteSheet("splode", 128, 128, null);
                 splode.m_Origin = new Vector2(64.0f);
                 splode.m_Offset = new Vector2(0.0f);
-                splode.m_Angle = Globals.RandFloatRange(0.0f, 2.0f * (float)Math.PI);
+                splode.m_Angle = Globals.RandFloatRange(0.0f, MathHelper.TwoPi);
                 splode.m_Scale = new Vector2(1.0f + ((endGameTimer / 8.0f) * Globals.RandFloatRange(1.25f, 2.25f)));
                 splode.AddAnimation("explode", new int[] { 0, 1, 2, 3, 4, 5, 6, 7, 8, 9, 10 }, 24, OnFinishAnimation.Stop, true);
                 pointLight = new PointLight();
@@ -505,7 +505,7 @@ namespace RotorGame
                 splode = new SpriteSheet("splode", 128, 128, null);
                 splode.m_Origin = new Vector2(64.0f);
                 splode.m_Offset = new Vector2(0.0f);
-                splode.m_Angle = Globals.RandFloatRange(0.0f, 2.0f * (float)Math.PI);
+                splode.m_Angle = Globals.RandFloatRange(0.0f, MathHelper.TwoPi);
                 splode.m_Scale = new Vector2(1.0f + ((endGameTimer / 8.0f) * Globals.RandFloatRange(1.25f, 2.25f)));
                 splode.AddAnimation("explode", new int[] { 0, 1, 2, 3, 4, 5, 6, 7, 8, 9, 10 }, 24, OnFinishAnimation.Stop, true);
                 pointLight = new PointLight();

@@ -214,12 +214,11 @@ namespace RotorGame
             try
             {
                 Level levelholder = new Level();
-                String save = levelname;
                 XmlSerializer serializer = new XmlSerializer(typeof(Level));
                 // Reads through TitleContainer, so levelname is a path inside the title's deployed
                 // files.
-                using Stream outfile = TitleContainer.OpenStream(save);
-                levelholder = (Level)serializer.Deserialize(outfile);
+                using Stream infile = TitleContainer.OpenStream(levelname);
+                levelholder = (Level)serializer.Deserialize(infile);
                 level = levelholder;
 
                 return true;
@@ -238,8 +237,7 @@ namespace RotorGame
         {
             try
             {
-                String save = levelname;
-                using Stream outfile = new FileStream(save, FileMode.Create);
+                using Stream outfile = new FileStream(levelname, FileMode.Create);
                 XmlSerializer serializer = new XmlSerializer(typeof(Level));
                 serializer.Serialize(outfile, level);
 
@@ -259,14 +257,12 @@ namespace RotorGame
             EasyStorage.FileAction saveAction = null;
             if (saveDevice.IsReady)
             {
-                string savedata = savestring;
-
                 //Create Save Action
                 if (saveAction == null)
                     saveAction = new FileAction(stream =>
                     {
                         using (StreamWriter writer = new StreamWriter(stream))
-                            writer.WriteLine(savedata);
+                            writer.WriteLine(savestring);
                     });
 
                 //Save
@@ -383,7 +379,7 @@ namespace RotorGame
             GraphicsDevice.SetRenderTarget(blurTarget);
             GraphicsDevice.Clear(Color.Black);
             // Horizontal pass: each step is one texel across the 1280-pixel width, so dx = 1/1280.
-            SetBlurEffectParameters(1.0f / (float)screenshotTarget.Width, 0);
+            SetBlurEffectParameters(1.0f / screenshotTarget.Width, 0);
             spriteBatch.Begin(SpriteSortMode.Immediate, BlendState.Opaque);
             blurEffect.CurrentTechnique.Passes[0].Apply();
             spriteBatch.Draw(screenshotTarget, new Rectangle(0, 0, 1280, 720), Color.White);
@@ -394,7 +390,7 @@ namespace RotorGame
             GraphicsDevice.Clear(Color.Black);
             // Vertical pass reads blurTarget and writes back into screenshotTarget, so the result
             // ends up in screenshotTarget.
-            SetBlurEffectParameters(0, 1.0f / (float)blurTarget.Height);
+            SetBlurEffectParameters(0, 1.0f / blurTarget.Height);
             spriteBatch.Begin(SpriteSortMode.Immediate, BlendState.Opaque);
             blurEffect.CurrentTechnique.Passes[0].Apply();
             spriteBatch.Draw(blurTarget, new Rectangle(0, 0, 1280, 720), Color.White);
@@ -404,7 +400,7 @@ namespace RotorGame
             GraphicsDevice.SetRenderTarget(null);
             // The returned texture is the render target itself, so the next call overwrites its
             // contents.
-            screenShot = (Texture2D)screenshotTarget;
+            screenShot = screenshotTarget;
             return screenShot;
         }
 
@@ -496,14 +492,12 @@ namespace RotorGame
         /// </summary>
         public static int RandIntRange(int min, int max)
         {
-            int randomValue = (int)(Random.NextDouble() * (max - min) + min);
-            return randomValue;
+            return (int)(Random.NextDouble() * (max - min) + min);
         }
 
         public static float RandFloatRange(float min, float max)
         {
-            float randomValue = (float)Random.NextDouble() * (max - min) + min;
-            return randomValue;
+            return (float)Random.NextDouble() * (max - min) + min;
         }
 
         /// <summary>
@@ -514,11 +508,11 @@ namespace RotorGame
         {
             while (r < 0)
             {
-                r += (float)(2d * Math.PI);
+                r += MathHelper.TwoPi;
             }
-            while (r > (float)(2d * Math.PI))
+            while (r > MathHelper.TwoPi)
             {
-                r -= (float)(2d * Math.PI);
+                r -= MathHelper.TwoPi;
             }
 
             return r;

@@ -39,9 +39,9 @@ namespace RotorGame
 			m_NoParallax = true;
 			m_Layer = 0.01f; // Place behind the player
 			SaveSpriteParts = false;
-			SpritePart cart = new SpritePart("tube", this);
-			cart.m_Origin = new Vector2(70, 65.5f);
-			m_SpriteParts.Add(cart);
+			SpritePart tube = new SpritePart("tube", this);
+			tube.m_Origin = new Vector2(70, 65.5f);
+			m_SpriteParts.Add(tube);
 
         // Start in air
         m_IntroStartPosition = m_Position + new Vector2(0, 256);

@@ -111,7 +111,7 @@ namespace RotorGame
         public SpriteBatch spriteBatch;
 
         //Used for multiplying the light and shadow map over the scene.
-        BlendState bs;
+        BlendState m_MultiplyBlend;
 
 
         public SceneManager(Microsoft.Xna.Framework.Game game)
@@ -275,7 +275,7 @@ namespace RotorGame
             spriteBatch.Begin(SpriteSortMode.BackToFront, BlendState.AlphaBlend, SamplerState.LinearClamp, DepthStencilState.Default, RasterizerState.CullCounterClockwise, null, m_SceneCamera.ViewMatrix);
             for (int i = 0; i < m_SceneObjects.Count; i++)
             {
-                if (m_SceneObjects[i].BlendState == BlendState.AlphaBlend && m_SceneObjects[i].RelativeToCamera && m_SceneObjects[i].Layer > (float)0.0)
+                if (m_SceneObjects[i].BlendState == BlendState.AlphaBlend && m_SceneObjects[i].RelativeToCamera && m_SceneObjects[i].Layer > 0.0f)
                     m_SceneObjects[i].Draw(gameTime, spriteBatch);
             }
             spriteBatch.End();
@@ -292,7 +292,7 @@ namespace RotorGame
             spriteBatch.Begin(SpriteSortMode.BackToFront, BlendState.AlphaBlend, SamplerState.LinearClamp, DepthStencilState.Default, RasterizerState.CullCounterClockwise, null, m_SceneCamera.ViewMatrix);
             for (int i = 0; i < m_SceneObjects.Count; i++)
             {
-                if (m_SceneObjects[i].BlendState == BlendState.AlphaBlend && m_SceneObjects[i].RelativeToCamera && m_SceneObjects[i].Layer <= (float)0.0)
+                if (m_SceneObjects[i].BlendState == BlendState.AlphaBlend && m_SceneObjects[i].RelativeToCamera && m_SceneObjects[i].Layer <= 0.0f)
                     m_SceneObjects[i].Draw(gameTime, spriteBatch);
             }
             spriteBatch.End();
@@ -356,7 +356,7 @@ namespace RotorGame
                 spriteBatch.Begin(SpriteSortMode.BackToFront, BlendState.AlphaBlend, SamplerState.LinearClamp, DepthStencilState.Default, RasterizerState.CullCounterClockwise, null, m_SceneCamera.ViewMatrix);
                 for (int i = 0; i < m_SceneObjects.Count; i++)
                 {
-                    if (m_SceneObjects[i].Layer >= layerMaskDepth && m_SceneObjects[i].BlendState == BlendState.AlphaBlend && m_SceneObjects[i].RelativeToCamera && m_SceneObjects[i].Layer > (float)0.0)
+                    if (m_SceneObjects[i].Layer >= layerMaskDepth && m_SceneObjects[i].BlendState == BlendState.AlphaBlend && m_SceneObjects[i].RelativeToCamera && m_SceneObjects[i].Layer > 0.0f)
                         m_SceneObjects[i].Draw(gameTime, spriteBatch);
                 }
                 spriteBatch.End();
@@ -367,7 +367,7 @@ namespace RotorGame
                 spriteBatch.Begin(SpriteSortMode.BackToFront, BlendState.AlphaBlend, SamplerState.LinearClamp, DepthStencilState.Default, RasterizerState.CullCounterClockwise, null, m_SceneCamera.ViewMatrix);
                 for (int i = 0; i < m_SceneObjects.Count; i++)
                 {
-                    if(m_SceneObjects[i].Layer >= layerMaskDepth &&  m_SceneObjects[i].BlendState == BlendState.AlphaBlend && m_SceneObjects[i].RelativeToCamera && m_SceneObjects[i].Layer <= (float)0.0)
+                    if(m_SceneObjects[i].Layer >= layerMaskDepth &&  m_SceneObjects[i].BlendState == BlendState.AlphaBlend && m_SceneObjects[i].RelativeToCamera && m_SceneObjects[i].Layer <= 0.0f)
                         m_SceneObjects[i].Draw(gameTime, spriteBatch);
                 }
                 spriteBatch.End();
@@ -482,7 +482,7 @@ namespace RotorGame
                             {
                                 // Casters entirely outside the view are skipped, which saves a
                                 // CastShadow call per light for each of them.
-                                bool Cast = false;
+                                bool inView = false;
 
                                 for (int k = 0; k < m_ShadowCasters[j].Nodes.Count; k++)
                                 {
@@ -491,12 +491,12 @@ namespace RotorGame
                                     // no nodes never casts a shadow.
                                     if (Camera.InFrustum(m_ShadowCasters[j].Nodes[k] + m_ShadowCasters[j].Position,512))
                                     {
-                                        Cast = true;
+                                        inView = true;
                                         break;
                                     }
                                 }
 
-                                if (Cast)
+                                if (inView)
                                     m_ShadowCasters[j].CastShadow(m_Lights[i] as PointLight, Graphics);
                             }
                         }
@@ -523,17 +523,17 @@ namespace RotorGame
 
 
             // The multiply blend state is created once and reused on every frame.
-            if (bs == null)
+            if (m_MultiplyBlend == null)
             {
-                bs = new BlendState();
+                m_MultiplyBlend = new BlendState();
                 // Source times DestinationColor plus destination times SourceColor gives twice the
                 // product of the light map and the scene. A map value of 0.5 leaves the scene
                 // unchanged, 1.0 doubles it and 0.25 halves it.
-                bs.ColorSourceBlend = Blend.DestinationColor;
-                bs.ColorDestinationBlend = Blend.SourceColor;
+                m_MultiplyBlend.ColorSourceBlend = Blend.DestinationColor;
+                m_MultiplyBlend.ColorDestinationBlend = Blend.SourceColor;
             }
 
-            spriteBatch.Begin(SpriteSortMode.Immediate, bs);
+            spriteBatch.Begin(SpriteSortMode.Immediate, m_MultiplyBlend);
             spriteBatch.Draw(m_SummationTarget, Globals.SCREEN_RECT, null, Color.White, 0, Vector2.Zero, SpriteEffects.None, .1f);
             spriteBatch.End();
         }

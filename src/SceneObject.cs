@@ -223,8 +223,8 @@ namespace RotorGame
 
             // Drag shrinks velocity linearly per second and is clamped at zero, so a large drag
             // times dt stops the object instead of reversing it.
-            m_Velocity.X *= (float)Math.Max(1f - m_Drag.X * dt, 0f);
-            m_Velocity.Y *= (float)Math.Max(1f - m_Drag.Y * dt, 0f);
+            m_Velocity.X *= Math.Max(1f - m_Drag.X * dt, 0f);
+            m_Velocity.Y *= Math.Max(1f - m_Drag.Y * dt, 0f);
             
             for (int i = 0; i < m_SpriteParts.Count; ++i)
                 m_SpriteParts[i].Update(gameTime);
@@ -252,19 +252,19 @@ namespace RotorGame
 
         public virtual void DrawHandle(GameTime gameTime, SpriteBatch spriteBatch)
         {
-            Vector2 otherParallax = Vector2.Zero;
+            Vector2 parallaxOffset = Vector2.Zero;
             if (!NoParallax)
             {
                 // Layers from 0 to 0.1 are drawn without parallax shift for the handle.
                 if (Layer < 0.0f || Layer > 0.1f)
-                    otherParallax = this.SceneManager.Camera.GetParallaxOffset(Position, Layer);
+                    parallaxOffset = this.SceneManager.Camera.GetParallaxOffset(Position, Layer);
             }
 
             int size = 16;
 
             // The handle is 16 screen pixels wide at any zoom: at zoom 2 it is 8 world units,
             // centred on the shifted position.
-            m_Handle = new Rectangle((int)(Position.X + otherParallax.X - (float)(size * 0.5f) / m_SceneManager.Camera.Zoom), (int)(Position.Y + otherParallax.Y - (float)(size * 0.5f) / m_SceneManager.Camera.Zoom), (int)(size / m_SceneManager.Camera.Zoom), (int)(size / m_SceneManager.Camera.Zoom));
+            m_Handle = new Rectangle((int)(Position.X + parallaxOffset.X - (size * 0.5f) / m_SceneManager.Camera.Zoom), (int)(Position.Y + parallaxOffset.Y - (size * 0.5f) / m_SceneManager.Camera.Zoom), (int)(size / m_SceneManager.Camera.Zoom), (int)(size / m_SceneManager.Camera.Zoom));
 
             // Blue for normal, magenta for objects not relative to the camera, green when
             // selected; selection overrides both.

@@ -95,7 +95,7 @@ namespace RotorGame
                 m_Center += m_Nodes[i];
             }
             // With no nodes this divides by zero, so the center becomes NaN rather than throwing.
-            m_Center /= (float)m_Nodes.Count;
+            m_Center /= m_Nodes.Count;
 
             m_Center += m_Position;
         }
@@ -143,7 +143,7 @@ namespace RotorGame
         }
 
         Vector2 lightPosition = new Vector2();
-        Vector2 n = new Vector2();
+        Vector2 edgeNormal = new Vector2();
         Vector2 lightToCaster = new Vector2();
         public void CastShadow(PointLight light, GraphicsDevice graphics)
         {
@@ -164,17 +164,17 @@ namespace RotorGame
                     pointIndex = i + 1;
                 }
 
-                Vector2 p = m_Nodes[i] - m_Nodes[pointIndex];
+                Vector2 edge = m_Nodes[i] - m_Nodes[pointIndex];
 
                 // Perpendicular to the edge; whether it points out or in depends on the winding
                 // order of the nodes.
-                n = new Vector2(-p.Y, p.X);
-                n.Normalize();
+                edgeNormal = new Vector2(-edge.Y, edge.X);
+                edgeNormal.Normalize();
 
                 lightToCaster = (m_Nodes[i] + m_Nodes[pointIndex]) * .5f - lightPosition;
                 lightToCaster.Normalize();
 
-                float dot = Vector2.Dot(n, lightToCaster);
+                float dot = Vector2.Dot(edgeNormal, lightToCaster);
                 // The silhouette starts at the first facing edge after a non-facing one, and ends
                 // at the first non-facing edge after a facing one. An edge at i == 0 that does not
                 // face the light also counts as an end.
@@ -219,14 +219,14 @@ namespace RotorGame
 
                 m_Geometry = new VertexPositionColor[vertexCount];
 
-                int tempCount = 0;
+                int filledCount = 0;
                 // Slots 0 and vertexCount-2 are skipped here; they are filled by the edge
                 // softening below.
                 for (int i = 0; i < vertexCount; i += 2)
                 {
                     if (i != 0 && i != vertexCount - 2)
                     {
-                        int index = (silhouetteStart + tempCount / 2) % m_Nodes.Count;
+                        int index = (silhouetteStart + filledCount / 2) % m_Nodes.Count;
 
                         m_Geometry[i] = new VertexPositionColor(new Vector3(m_Nodes[index], 0),
                             Color.Black);
@@ -238,7 +238,7 @@ namespace RotorGame
                         m_Geometry[i + 1] = new VertexPositionColor(
                         new Vector3(m_Nodes[index] + lightToNode * 2048, 0), Color.Black);
 
-                        tempCount += 2;
+                        filledCount += 2;
                     }
                 }
 
@@ -293,7 +293,7 @@ namespace RotorGame
 
         public void AddNode(Vector2 v)
         {
-            InsertNode(v, (int)m_Nodes.Count);
+            InsertNode(v, m_Nodes.Count);
             RecalculateCenter();
         }
         public void InsertNode(Vector2 v, int index)

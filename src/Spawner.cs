@@ -108,16 +108,16 @@ namespace RotorGame
             }
             m_SpriteParts.Add(blank);
             
-            SpritePart temp;
-            temp = new SpritePart("transparent", this);
-            temp.m_Origin = new Vector2(64, 64);
-            temp.m_Source = new Rectangle(0, 0, 64, 128);
-            m_SpriteParts.Add(temp);
+            SpritePart transparentPart;
+            transparentPart = new SpritePart("transparent", this);
+            transparentPart.m_Origin = new Vector2(64, 64);
+            transparentPart.m_Source = new Rectangle(0, 0, 64, 128);
+            m_SpriteParts.Add(transparentPart);
 
-            temp = new SpritePart("transparent", this);
-            temp.m_Origin = new Vector2(0, 64);
-            temp.m_Source = new Rectangle(0, 0, 64, 128);
-            m_SpriteParts.Add(temp);
+            transparentPart = new SpritePart("transparent", this);
+            transparentPart.m_Origin = new Vector2(0, 64);
+            transparentPart.m_Source = new Rectangle(0, 0, 64, 128);
+            m_SpriteParts.Add(transparentPart);
 
             if (playerShip != null)
             {

@@ -214,15 +214,15 @@ namespace RotorGame
                 m_SourceYOverride ? (m_SourceY + newSourceY) : newSourceY, m_Source.Width == m_FrameWidth ? m_FrameWidth : m_Source.Width, m_Source.Height == m_FrameHeight ? m_FrameHeight : m_Source.Height);
 
             //Layer
-            float l = parent.Layer + m_LayerAdjust;
+            float layerDepth = parent.Layer + m_LayerAdjust;
             // The layer is normalised from -1..1 to the 0..1 range SpriteBatch expects. For
             // example, a layer of -1 becomes 0, 0 becomes 0.5, and 1 becomes 1.
             if (parent.UseLayerAdjustment)
             {
-                l += parent.LayerAdjustment;
+                layerDepth += parent.LayerAdjustment;
             }
             //normalize layer depth to 0 - 1 range
-			l = (l + 1) / 2;
+			layerDepth = (layerDepth + 1) / 2;
 
             //Offset
             Vector2 fOffset = m_Offset;
@@ -263,7 +263,7 @@ namespace RotorGame
                         parent.Position + fOffset + SceneParallax,
                         m_BlurFrames[i],
                         new Color(Tint.R, Tint.G, Tint.B) * ((Tint.A * m_BlurAlpha[i] / 255f)), parent.Angle + m_Angle, m_Origin,
-                        parent.Scale * m_Scale, sEffect, l);
+                        parent.Scale * m_Scale, sEffect, layerDepth);
                 }
             }
 
@@ -271,7 +271,7 @@ namespace RotorGame
                 parent.Position + fOffset + SceneParallax,
                 m_Source,
                 new Color(Tint.R, Tint.G, Tint.B) * (Tint.A/255f), parent.Angle + m_Angle, m_Origin,
-                parent.Scale * m_Scale, sEffect, l);
+                parent.Scale * m_Scale, sEffect, layerDepth);
 
         }
 		//add an animation to this sprite sheet

@@ -259,7 +259,7 @@ namespace BloomPostprocess
 
             // Pass 2: draw from rendertarget 1 into rendertarget 2,
             // using a shader to blur horizontally.
-            SetBlurEffectParameters(1.0f / (float)renderTarget1.Width, 0);
+            SetBlurEffectParameters(1.0f / renderTarget1.Width, 0);
 
             DrawFullscreenQuad(renderTarget1, renderTarget2, gaussianBlurEffect, IntermediateBuffer.BlurredHorizontally);
 
